@@ -794,7 +794,7 @@ namespace MeasurementManager
             TorquRangeUpperSettingValue.Text = ParentWindow.SysFile.TorquRangeUpper.ToString();
 
             //計測方法設定
-            if (ParentWindow.SysFile.MesurementMethod == Global.MEASUREMENT_METHOD.TORQU)
+            if (ParentWindow.SysFile.MesurementMethod == Global.MEASUREMENT_METHOD.TIME)
             {
                 this.MeasurementMethodCombo.SelectedIndex = 0;
             }

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 namespace MeasurementManager
 {
     /// <summary>
-    /// Serial receiver for current-sensor telegrams, active only while ConnectionMode is E_NORMARL.
+    /// Serial receiver for current-sensor telegrams, active only while ConnectionMode is RS232C.
     /// </summary>
     class ComModuleThread : SysCommon.ChildThreadBase
     {
@@ -174,7 +174,7 @@ namespace MeasurementManager
 
 
                 //システムの状態が通常以外の場合は、ポートを終了する
-                if(SysData.ConnectionMode != AppSetting.CONNECT_MODE.E_NORMARL)
+                if(SysData.ConnectionMode != AppSetting.CONNECT_MODE.RS232C)
                 {
                     ClosePort();
                     return;

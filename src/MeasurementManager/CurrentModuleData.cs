@@ -6,7 +6,6 @@ using System.Text;
 using System.Net.Sockets;
 
 using SysCommon;
-using SysCommon.Error;
 
 namespace MeasurementManager
 {

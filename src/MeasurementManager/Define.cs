@@ -361,6 +361,15 @@ namespace MeasurementManager
     public const int SIGNAL_LENGTH = 5;
 
     #endregion
+
+    /// <summary>
+    /// TORQU_LIMIT_RANGE・MEASUREMENT_LIMIT_RANGE の列
+    /// </summary>
+    public enum RANGE
+    {
+      LOWER = 0,
+      UPPER = 1
+    }
   }
   #endregion
 }

@@ -1,5 +1,4 @@
 using System;
-using WPFCommon;
 using System.Windows;
 
 using System.Windows.Media.Imaging;

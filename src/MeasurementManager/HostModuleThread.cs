@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 
 using SysCommon;
-using SysCommon.Error;
 
 using System.Net.Sockets;
 using System.Net;

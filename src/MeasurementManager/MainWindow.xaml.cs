@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Collections;
-using Global;
+using static MeasurementManager.Global;
 using SysCommon;
 
 using System.Xml.Serialization;
@@ -83,7 +83,7 @@ namespace MeasurementManager
             Global.LANGUAGE Lang = SysFile.Language;
             switch (Lang)
             {
-                case LANGUAGE.JA:
+                case LANGUAGE.JAPANESE:
                     Thread.CurrentThread.CurrentCulture = new CultureInfo("ja-JP");
                     break;
                 default:

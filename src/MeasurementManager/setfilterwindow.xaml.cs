@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
-using HistoryControl;
+using static MeasurementManager.HistoryControl;
 
 namespace MeasurementManager
 {

@@ -1,0 +1,10 @@
+namespace SysCommon
+{
+    /// <summary>
+    /// スレッドからイベントを受け取る画面
+    /// </summary>
+    public interface IAddEvent
+    {
+        void AddEvent(object obj);
+    }
+}
