@@ -149,10 +149,10 @@ namespace MeasurementManager
             //ログ出力：[表示モード] 変更
             ChangeModeWrite(mode);
             
-            // Indexed by (int)MODE, so the six slots must follow the MODE values MONITOR..HISTORY,
-            // each of which must be below 6. A mode not in the switch, such as MAIN, leaves every
-            // page hidden.
+            // Indexed by (int)MODE, so there is one slot for each MODE value from MAIN (0) to
+            // HISTORY (6). A mode not in the switch, such as MAIN, leaves every page hidden.
             Visibility[] backupVisible = {
+                                         System.Windows.Visibility.Hidden, 
                                          System.Windows.Visibility.Hidden, 
                                          System.Windows.Visibility.Hidden, 
                                          System.Windows.Visibility.Hidden, 

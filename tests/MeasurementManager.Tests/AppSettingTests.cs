@@ -25,6 +25,27 @@ namespace MeasurementManager.Tests
         }
 
         [Fact]
+        public void ShippedSettingsGiveConstructorValues()
+        {
+            var expected = new AppSetting();
+            var loaded = new AppSetting();
+            Assert.True(loaded.Init(), loaded.ErrorText);
+            Assert.Equal(
+                new object[] { expected.Equip_Name, expected.History_Output, expected.History_Output_Path, expected.Measure_Count, expected.Language, expected.TorquUnit,
+                               expected.TorquRangeLower, expected.TorquRangeUpper, expected.MesurementMethod, expected.TorqueCon, expected.ConnectionMode, expected.CurrentCon,
+                               expected.E_Host_IP, expected.E_Host_Port, expected.E_Client_IP, expected.E_Client_Port },
+                new object[] { loaded.Equip_Name, loaded.History_Output, loaded.History_Output_Path, loaded.Measure_Count, loaded.Language, loaded.TorquUnit,
+                               loaded.TorquRangeLower, loaded.TorquRangeUpper, loaded.MesurementMethod, loaded.TorqueCon, loaded.ConnectionMode, loaded.CurrentCon,
+                               loaded.E_Host_IP, loaded.E_Host_Port, loaded.E_Client_IP, loaded.E_Client_Port });
+            for (int i = 0; i < 30; i++)
+            {
+                Channel e = expected.Channel[i], l = loaded.Channel[i];
+                Assert.Equal(new object[] { e.coefficient, e.Update_Time, e.torque_lower, e.torque_upper, e.time_lower, e.time_upper },
+                             new object[] { l.coefficient, l.Update_Time, l.torque_lower, l.torque_upper, l.time_lower, l.time_upper });
+            }
+        }
+
+        [Fact]
         public void WrittenSettingsComeBackWithInit() => WithSettingFile(() =>
         {
             var setting = new AppSetting
