@@ -434,10 +434,9 @@ namespace MeasurementManager
             }
 
             Day = datetime.Substring(0, 10);
-            // Day is the first 10 characters, Time the next 12 starting at index 10, so the
-            // separator at index 10 is kept in Time and the DateTime property rejoins them with
-            // one more space.
-            Time = datetime.Substring(10, 12);
+            // Day is the first 10 characters and Time the 12 after the separator at index 10, so
+            // the DateTime property rejoins them into the original stamp.
+            Time = datetime.Substring(11, 12);
             Channel = channel;
             TorqueValue = torquevalue;
             TorqueUnit = torqueunit;

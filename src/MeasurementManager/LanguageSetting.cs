@@ -404,9 +404,7 @@ namespace MeasurementManager
                 MessageBox.Add(key, SetMessage(xml, language, key));
                 key = new MessageKey(Global.MODE.THRESHOLD, "SET_SIGNAL_WARNING", MessageBoxImage.Warning, MessageKey.BOX.TEXT);
                 MessageBox.Add(key, SetMessage(xml, language, key));
-                // This error text is registered with the Warning image. GetMessageText must be
-                // called with Warning, not Error, to find it.
-                key = new MessageKey(Global.MODE.THRESHOLD, "SAVE_THRES_ERROR", MessageBoxImage.Warning, MessageKey.BOX.TEXT);
+                key = new MessageKey(Global.MODE.THRESHOLD, "SAVE_THRES_ERROR", MessageBoxImage.Error, MessageKey.BOX.TEXT);
                 MessageBox.Add(key, SetMessage(xml, language, key));
                 #endregion
 

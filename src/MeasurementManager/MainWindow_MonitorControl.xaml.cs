@@ -289,9 +289,9 @@ namespace MeasurementManager
                 }
 
                 // 成功ログ出力
-                string success_message = String.Format("CH:{0} 出力トルク(換算値):{1}/{2}{3}({4}～{5}) 時間／回転信号判定値:{6}/{7}{8}({9}～{10})",
+                string success_message = String.Format("CH:{0} 出力トルク(換算値):{1}/{2}{3}({4}～{5}) 時間／回転信号判定値:{6}/{7}{8}({9}～{10}) 総合判定:{11}",
                     write_channel, tmp_torque, torque_unit, torque_judge_result, ParentWindow.SysFile.Channel[channel_num - 1].torque_lower, ParentWindow.SysFile.Channel[channel_num - 1].torque_upper,
-                    tmp_time, mesurement_method, time_judge, ParentWindow.SysFile.Channel[channel_num - 1].time_lower, ParentWindow.SysFile.Channel[channel_num - 1].time_upper, total_judge_result);
+                    tmp_time, mesurement_method, time_judge_result, ParentWindow.SysFile.Channel[channel_num - 1].time_lower, ParentWindow.SysFile.Channel[channel_num - 1].time_upper, total_judge_result);
                 ParentWindow.SuccesLogWrite("判定データ出力", success_message);
             }
             catch (Exception ex)
@@ -402,9 +402,9 @@ namespace MeasurementManager
 				}
 
 				// 成功ログ出力
-				string success_message = String.Format("CH:{0} 出力トルク(換算値):{1}/{2}{3}({4}～{5}) 時間／回転信号判定値:{6}/{7}{8}({9}～{10})",
+				string success_message = String.Format("CH:{0} 出力トルク(換算値):{1}/{2}{3}({4}～{5}) 時間／回転信号判定値:{6}/{7}{8}({9}～{10}) 総合判定:{11}",
 					write_channel, tmp_torque, torque_unit, torque_judge_result, ParentWindow.SysFile.Channel[channel_num - 1].torque_lower, ParentWindow.SysFile.Channel[channel_num - 1].torque_upper,
-					tmp_time, mesurement_method, time_judge, ParentWindow.SysFile.Channel[channel_num - 1].time_lower, ParentWindow.SysFile.Channel[channel_num - 1].time_upper, total_judge_result);
+					tmp_time, mesurement_method, time_judge_result, ParentWindow.SysFile.Channel[channel_num - 1].time_lower, ParentWindow.SysFile.Channel[channel_num - 1].time_upper, total_judge_result);
 				ParentWindow.SuccesLogWrite("履歴ファイル(自動出力)成功", success_message);
 			}
 			catch (Exception ex)

@@ -130,7 +130,7 @@ namespace MeasurementManager
             GridSelected = true;
 
             // 行選択されていた場合
-            if ( ThresholdDataGrid.ItemsSource != null )
+            if ( ThresholdDataGrid.SelectedItem != null )
             {
                 // 制御を行う
                 WorkChannelValue.Text = ((TextBlock)ThresholdDataGrid.Columns[0].GetCellContent( ThresholdDataGrid.SelectedItem )).Text;

@@ -303,7 +303,7 @@ namespace MeasurementManager
             {
                 this.LastErrorPoint = 14.ToString();
                 this.SupposesData = string.Format("正常な場合の受信データ：{0}", "締付け単位");
-                this.LastErrorMsg = string.Format("受信データ(文字変換後)：[{0}]", Byte);
+                this.LastErrorMsg = string.Format("受信データ(文字変換後)：[{0}]", BitConverter.ToString(Byte));
                 goto BREAK;
             }
 
