@@ -176,7 +176,7 @@ namespace FennoTec
     /// <summary>
     /// イベントログ対応フォーム
     /// </summary>
-    public class EventCtrlForm : CtrlForm
+    public class EventCtrlForm : CtrlForm, SysCommon.IAddEvent
     {
         /// <summary>
         /// Starts minimized in the tray. Events arrive from any thread through AddEvent, and a 20
@@ -365,7 +365,7 @@ namespace FennoTec
         }
         protected void SetMouseOverText(int appParam)
         {
-            string appPath  = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
+            string appPath  = System.Reflection.Assembly.GetEntryAssembly().GetModules()[0].FullyQualifiedName;
             DateTime dt     = System.IO.File.GetLastWriteTime(appPath);
             string appName  = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileName(appPath));
 
@@ -383,10 +383,10 @@ namespace FennoTec
         /// <param name="p">保存データ</param>
         protected virtual void QueueEvent(object p)
         {
-            if((p as EventData) != null)
+            if((p as SysCommon.EventData) != null)
             {
                 // Newest goes at index 0. Past 100 entries the oldest, at the end, is dropped.
-                EventLogHistory.Insert(0, new EventDataLog((EventData)p));
+                EventLogHistory.Insert(0, new EventDataLog((SysCommon.EventData)p));
                 if (EventLogHistory.Count > 100)
                 {
                     EventLogHistory.RemoveAt(EventLogHistory.Count - 1);
@@ -413,8 +413,8 @@ namespace FennoTec
     public class EventDataLog
     {
         private DateTime Time { get; set; }
-        private EventData Evt { get; set; }
-        public EventDataLog(EventData evt)
+        private SysCommon.EventData Evt { get; set; }
+        public EventDataLog(SysCommon.EventData evt)
         {
             // Stamped when drained from the queue, up to one timer tick after AddEvent.
             this.Time = System.DateTime.Now;
@@ -422,7 +422,13 @@ namespace FennoTec
         }
         public override string ToString()
         {
-            return Time.ToString("yyyy/MM/dd HH:mm:ss.fff") + "  :  " + Evt.ToLogString();
+            // ログと同じ [タイトル]:値 の形で並べる
+            string items = "";
+            foreach (Log.LogCategory item in Evt.ToLogString())
+            {
+                items += "[" + item.Title + "]:" + item.Value + " ";
+            }
+            return Time.ToString("yyyy/MM/dd HH:mm:ss.fff") + "  :  " + items;
         }
     }
 }

@@ -113,7 +113,7 @@ namespace SysCommon
                     // The indexer order is [column, row].
                     c.Foreground = _dataSource[i, index].ForeColor;
                     c.Background = _dataSource[i, index].BackColor;
-                    c.BorderBrush = BorderBrush;
+                    c.BorderBrush = _dataSource.BorderBrush;
                     c.BorderThickness = new Thickness(1);
                     // A -1 margin overlaps neighbouring 1-pixel borders into a single line.
                     c.Margin = new Thickness(-1);

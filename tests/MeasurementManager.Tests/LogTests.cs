@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using FennoTec;
 using SysCommon;
 using Xunit;
 
@@ -8,6 +9,17 @@ namespace MeasurementManager.Tests
 {
     public class LogTests
     {
+        class CountEvent : SysCommon.EventData
+        {
+            public override Log.LogCategory[] ToLogString() => new[] { new Log.LogCategory("カウンタ", "3"), new Log.LogCategory("CH", "1") };
+        }
+
+        [Fact]
+        public void EventDataLogShowsItemsAsInLog()
+        {
+            Assert.Matches(@"^\d{4}/\d\d/\d\d \d\d:\d\d:\d\d\.\d{3}  :  \[カウンタ\]:3 \[CH\]:1 $", new EventDataLog(new CountEvent()).ToString());
+        }
+
         [Fact]
         public void LogWriteAppendsLineToDailyFile()
         {
