@@ -33,6 +33,12 @@ namespace EventLogExample
             list.DataSource = EventLogHistory;
             Controls.Add(list);
             Size = new System.Drawing.Size(600, 400);
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            // タイトルとトレイのツールチップにプログラム名とビルド日時を出す
             SetMouseOverText();
         }
     }
