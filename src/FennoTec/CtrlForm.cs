@@ -142,6 +142,16 @@ namespace FennoTec
             base.OnFormClosing(e);
         }
 
+        /// <summary>
+        /// フォーム終了後処理
+        /// タスクトレイアイコンを破棄する
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            base.OnFormClosed(e);
+            this.trayIcon.Dispose();
+        }
+
         #region イベント呼び出し関数
         /// <summary>
         /// タスクトレイ メニュー 画面表示クリックイベント
