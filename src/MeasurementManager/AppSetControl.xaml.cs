@@ -217,25 +217,27 @@ namespace MeasurementManager
         private void RegistButton_Click(object sender, RoutedEventArgs e)
         {
             // Any other index leaves the stored language as it is.
+            Global.LANGUAGE language = ParentWindow.SysFile.Language;
             switch (LanguageSettingCombo.SelectedIndex)
             {
                 case 0:
-                    ParentWindow.SysFile.Language = Global.LANGUAGE.JAPANESE;
+                    language = Global.LANGUAGE.JAPANESE;
                     break;
                 case 1:
-                    ParentWindow.SysFile.Language = Global.LANGUAGE.ENGLISH;
+                    language = Global.LANGUAGE.ENGLISH;
                     break;
                 default:
                     break;
             }
             // The dialog shows the enum name of the chosen language, not the combo text.
-            if (MessageBox.Show(this.LanData.GetMessageText("LANGUAGE_UPDATE_QUESTION", MessageBoxImage.Question) + "\n" + "[" + ParentWindow.SysFile.Language + "]",
+            if (MessageBox.Show(this.LanData.GetMessageText("LANGUAGE_UPDATE_QUESTION", MessageBoxImage.Question) + "\n" + "[" + language + "]",
                                 this.LanData.GetMessageCaption(MessageBoxImage.Question),
                                 MessageBoxButton.OKCancel,
                                 MessageBoxImage.Question, MessageBoxResult.Cancel) == MessageBoxResult.Cancel)
             {
                 return;
             }
+            ParentWindow.SysFile.Language = language;
 
             // 言語設定更新ボタンクリックログ
             this.ParentWindow.CommandLogWrite(String.Format("言語設定更新ボタンクリック"), this.ParentWindow.SysFile.Language.ToString());
@@ -466,8 +468,8 @@ namespace MeasurementManager
             }
 
             // 入力値を切捨てガード(小数点な第3位以下を切捨て)に変更したためCalcの再設定
-            this.ParentWindow.SysFile.TorquRangeLower = Math.Truncate((lowerVal * Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit])) / Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit];
-            this.ParentWindow.SysFile.TorquRangeUpper = Math.Truncate((upperVal * Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit])) / Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit];
+            this.ParentWindow.SysFile.TorquRangeLower = Math.Truncate(Math.Round(lowerVal * Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit], 6)) / Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit];
+            this.ParentWindow.SysFile.TorquRangeUpper = Math.Truncate(Math.Round(upperVal * Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit], 6)) / Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit];
 
             // システムファイルのオーバーライト
             string strMessage;

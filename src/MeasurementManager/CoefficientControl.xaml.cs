@@ -280,9 +280,11 @@ namespace MeasurementManager
          // ダイアログ表示
          SaveFileDialog dialog = new SaveFileDialog();
          dialog.FileName = string.Format("{0}.csv", System.DateTime.Now.ToString("yyyyMMddHHmmss"));
-         // The starting folder follows the process's current directory at the time of the click.
+         // The starting folder follows the process's current directory, which RestoreDirectory
+         // keeps unchanged after the dialog.
          dialog.InitialDirectory = string.Format("{0}\\Data", Directory.GetCurrentDirectory());
          dialog.Filter = "csvファイル(*.csv)|*.csv";
+         dialog.RestoreDirectory = true;
 
          // OK判定
          if (dialog.ShowDialog() == DialogResult.OK)
@@ -764,7 +766,7 @@ namespace MeasurementManager
             CurrentAverage.Content = currentAve.ToString();
 
             // トルク
-            torqueAve = Math.Truncate(torqueSum / count * Define.TORQUE_LOWER_CALC[(int)ParentWindow.SysFile.TorquUnit]) / Define.TORQUE_LOWER_CALC[(int)ParentWindow.SysFile.TorquUnit]; // 単位の桁数で切り捨て
+            torqueAve = Math.Truncate(Math.Round(torqueSum / count * Define.TORQUE_LOWER_CALC[(int)ParentWindow.SysFile.TorquUnit], 6)) / Define.TORQUE_LOWER_CALC[(int)ParentWindow.SysFile.TorquUnit]; // 単位の桁数で切り捨て
             TorqueAverage.Content = torqueAve.ToString("F3");
 
             // 換算係数ゲイン

@@ -55,7 +55,7 @@ namespace MeasurementManager
                 {
                     // Rounds milliseconds to two decimal places of a second, e.g. 12345 ms gives
                     // 12.35 and 12344 ms gives 12.34.
-                    double tempTime = Math.Round((double)Time  / 1000, 2, MidpointRounding.AwayFromZero);
+                    double tempTime = (double)Math.Round((decimal)Time / 1000, 2, MidpointRounding.AwayFromZero);
                     return tempTime.ToString("F2");
                 }
             }
@@ -404,7 +404,7 @@ namespace MeasurementManager
         public double GetSec()
         {
             // Always treats Time as milliseconds, whatever MeasurementMethod is.
-            return Math.Round((double)Time / 1000, 2, MidpointRounding.AwayFromZero);
+            return (double)Math.Round((decimal)Time / 1000, 2, MidpointRounding.AwayFromZero);
         }
         #endregion 経過時間(秒)取得
 
@@ -424,7 +424,7 @@ namespace MeasurementManager
             }
             else
             {
-                return Math.Round((double)Time / 1000, 2, MidpointRounding.AwayFromZero);
+                return (double)Math.Round((decimal)Time / 1000, 2, MidpointRounding.AwayFromZero);
             }
         }
         #endregion 取得ストップウォッチデータ取得

@@ -163,6 +163,8 @@ namespace MeasurementManager
             // FileLoad reads from.
             sfd.InitialDirectory = string.Format(@"{0}\Data", Directory.GetCurrentDirectory());
             sfd.Filter = "csvファイル(*.csv)|*.csv";
+            // 保存後もカレントフォルダを戻し、Data フォルダの場所を変えない
+            sfd.RestoreDirectory = true;
 
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {

@@ -20,6 +20,10 @@ namespace MeasurementManager.Tests
             Assert.Equal(new[] { 30, 9999, 1234 }, new[] { time.CH, time.AD, time.Time });
             Assert.Equal("1.23", time.TimeText);
 
+            var half = Convert("CH1:0-1005,", Global.MEASUREMENT_METHOD.TIME, true);
+            Assert.Equal("1.01", half.TimeText);
+            Assert.Equal(1.01, half.GetConvertedTime());
+
             var signal = Convert("CH1:0-12345,", Global.MEASUREMENT_METHOD.SIGNAL, true);
             Assert.Equal(12345, signal.Time);
             Assert.Equal(12345, signal.GetConvertedTime());
