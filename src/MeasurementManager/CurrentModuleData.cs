@@ -55,8 +55,7 @@ namespace MeasurementManager
                 {
                     // Rounds milliseconds to two decimal places of a second, e.g. 12345 ms gives
                     // 12.35 and 12344 ms gives 12.34.
-                    double tempTime = (double)Math.Round((decimal)Time / 1000, 2, MidpointRounding.AwayFromZero);
-                    return tempTime.ToString("F2");
+                    return GetSec().ToString("F2");
                 }
             }
         }
@@ -424,7 +423,7 @@ namespace MeasurementManager
             }
             else
             {
-                return (double)Math.Round((decimal)Time / 1000, 2, MidpointRounding.AwayFromZero);
+                return GetSec();
             }
         }
         #endregion 取得ストップウォッチデータ取得
