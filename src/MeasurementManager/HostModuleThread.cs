@@ -323,6 +323,7 @@ namespace MeasurementManager
 
             if (newSocket != null)
             {
+                EndPoint Ep = newSocket.RemoteEndPoint;
                 ThreadParam threadParam = new ThreadParam(newSocket);
                 ThreadObj threadObj = new ThreadObj(new Thread(new ParameterizedThreadStart(TcpProc)), threadParam);
                 // Background threads do not keep the process alive after the main threads end.
@@ -331,7 +332,6 @@ namespace MeasurementManager
                 ClientTh.Add(threadObj);
 
                 // ログ出力
-                EndPoint Ep = threadObj.Param.Sock.RemoteEndPoint;
                 InfoConnectSucces(Ep);
             }
             // Returns true even when nobody connected during the poll. Only an exception counts as
