@@ -433,12 +433,7 @@ namespace FennoTec
         public override string ToString()
         {
             // ログと同じ [タイトル]:値 の形で並べる
-            string items = "";
-            foreach (Log.LogCategory item in Evt.ToLogString())
-            {
-                items += "[" + item.Title + "]:" + item.Value + " ";
-            }
-            return Time.ToString("yyyy/MM/dd HH:mm:ss.fff") + "  :  " + items;
+            return Time.ToString("yyyy/MM/dd HH:mm:ss.fff") + "  :  " + Log.FormatCategories(Evt.ToLogString());
         }
     }
 }

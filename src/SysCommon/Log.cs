@@ -548,6 +548,18 @@ namespace SysCommon
 
 
             //出力する内容
+            strWriteln += FormatCategories(data);
+            return strWriteln;
+        }
+
+        /// <summary>
+        /// 出力する内容を整形する（イベント一覧も同じ形で並べる）
+        /// </summary>
+        /// <param name="data">出力データ</param>
+        internal static string FormatCategories(LogCategory[] data)
+        {
+            string strWriteln = "";
+
             //LogCategory([title],[data]) -> [title] : [data] [区切り文字]
             if (data != null)
             {
