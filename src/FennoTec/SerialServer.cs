@@ -216,6 +216,9 @@ namespace FennoTec
                         continue;
                     }
                     unComRcvData = new MemoryStream();
+                    // Each message starts with an empty window, so no byte of an earlier message
+                    // is kept or counted toward its delimiter.
+                    comRcvData.Clear();
 
                     // データ受信
                     st.Reset();

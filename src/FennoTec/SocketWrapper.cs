@@ -184,6 +184,9 @@ namespace FennoTec
             }
             catch (Exception e)
             {
+                // A socket left over from a failed open is closed, so a retry does not hold the port.
+                soc?.Close();
+                soc = null;
                 this.lastExcept = e;
                 return false;
             }
@@ -371,10 +374,11 @@ namespace FennoTec
                 }
                 else if (soc.ProtocolType == System.Net.Sockets.ProtocolType.Udp)
                 {
-                    // Sized from everything queued, but ReceiveFrom takes one datagram, and the
-                    // sender address in recvEp is not kept.
-                    data = new byte[soc.Available];
-                    soc.ReceiveFrom(data, ref recvEp);
+                    // ReceiveFrom waits for and takes one datagram, so the buffer holds the largest
+                    // one and data gets its real length. The sender address in recvEp is not kept.
+                    byte[] datagram = new byte[ushort.MaxValue];
+                    data = new byte[soc.ReceiveFrom(datagram, ref recvEp)];
+                    Array.Copy(datagram, data, data.Length);
                 }
                 else
                 {

@@ -156,6 +156,8 @@ namespace MeasurementManager
                             // ones are logged only.
                             Ctrl.AddEvent(ConvertData);
                         }
+                        // 電文を受けた接続はそのまま次の電文を待つ
+                        return true;
                     }
                 }
             }
@@ -163,8 +165,8 @@ namespace MeasurementManager
             {
                 return true;
             }
-            // Reached after every read, success or failure, so the caller closes the socket and
-            // reconnects on the next pass.
+            // Reached when the peer closed or no telegram could be read, so the caller closes the
+            // socket and reconnects on the next pass.
             return false;
         }
 

@@ -167,7 +167,7 @@ namespace MeasurementManager
             // At most one dead client is removed per call. Removing one shifts the indexes, so the
             // loop stops at the first removal.
             for (int i = 0; i < ClientTh.Count; ++i)
-                if (ClientTh[i].Param.Sock == null ||ClientTh[i].Param.Sock.Connected == false)
+                if (ClientTh[i].Param.Sock?.Connected != true)
                 {
                     ClientTh.RemoveAt(i);
                     break;
@@ -257,11 +257,14 @@ namespace MeasurementManager
         /// <param name="IsListen">リスニング中状態</param>
         private void SockTerm(bool IsListen, ref Socket sock)
         {
-            // Every call sets the end flag on all client threads, even when only one client socket
-            // is being closed.
-            foreach (ThreadObj threadObj in ClientTh)
+            // Closing the listener sets the end flag on all client threads. A client thread closing
+            // its own socket leaves the others connected, and only the main thread uses ClientTh.
+            if (IsListen)
             {
-                threadObj.Param.EndFlg = true;
+                foreach (ThreadObj threadObj in ClientTh)
+                {
+                    threadObj.Param.EndFlg = true;
+                }
             }
 
             if (sock == null)
@@ -347,8 +350,8 @@ namespace MeasurementManager
         private void TcpProc(object arg)
         {
             ThreadParam param = (ThreadParam)arg;
-            // The break at the end of the loop body means only one received message is handled per
-            // connection. Only the continue taken on a poll timeout loops back.
+            // Messages are handled one after another until the peer closes or EndFlg is set. A
+            // message still waiting for its CR LF stays queued until the rest arrives.
             while(true)
             {
                 //待機終了フラグを確認
@@ -377,6 +380,7 @@ namespace MeasurementManager
                         {
                             // ログ出力
                             InfoRecvError("受信データ無し");
+                            Thread.Sleep(100);
                         }
                         else
                         {
@@ -401,10 +405,12 @@ namespace MeasurementManager
                         }
                     }
                 }
-                break;
+                if (param.EndFlg || param.Sock == null)
+                {
+                    break;
+                }
             }
-            // Runs after the single message is handled or when EndFlg is set, closing the client
-            // socket.
+            // Runs once the peer has closed or EndFlg is set, closing the client socket.
             SockTerm(false, ref param.Sock);
         }
 
@@ -426,8 +432,8 @@ namespace MeasurementManager
                 // messages up to CR LF are taken below.
                 availableDataSize = sock.Receive(RecvData, SocketFlags.Peek);
 
-                //分割付き受信
-                for (int i = 0; i < availableDataSize; ++i)
+                //分割付き受信 (区切り文字の全バイトが受信データ内に収まる位置まで)
+                for (int i = 0; i < availableDataSize - (Delimiter.Count - 1); ++i)
                 {
                     int cnt = 0;
                     foreach (byte c in Delimiter)

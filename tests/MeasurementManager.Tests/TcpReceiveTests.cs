@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using MeasurementManager;
 using SysCommon;
 using Xunit;
@@ -74,6 +75,13 @@ namespace MeasurementManager.Tests
                     module.GetStream().Write(telegram, 0, telegram.Length);
                     var data = Received(ctrl);
                     Assert.Equal(new[] { 12, 1234, 567 }, new[] { data.CH, data.AD, data.Time });
+
+                    // 同じ接続で2電文をまとめて送り、3電文目は途中で分けて送る
+                    byte[] more = Telegram("CH1:10-20,").Concat(Telegram("CH2:30-40,")).Concat(Telegram("CH3:50-60,")).ToArray();
+                    module.GetStream().Write(more, 0, more.Length - 5);
+                    Thread.Sleep(300);
+                    module.GetStream().Write(more, more.Length - 5, 5);
+                    Assert.Equal(new[] { 1, 2, 3 }, new[] { Received(ctrl).CH, Received(ctrl).CH, Received(ctrl).CH });
                 }
             }
             finally
@@ -101,6 +109,11 @@ namespace MeasurementManager.Tests
                     connection.GetStream().Write(telegram, 0, telegram.Length);
                     var data = Received(ctrl);
                     Assert.Equal(new[] { 3, 42, 9 }, new[] { data.CH, data.AD, data.Time });
+
+                    // 受信後も同じ接続で次の電文を受ける
+                    telegram = Telegram("CH4:43-10,");
+                    connection.GetStream().Write(telegram, 0, telegram.Length);
+                    Assert.Equal(4, Received(ctrl).CH);
                 }
             }
             finally
@@ -108,6 +121,31 @@ namespace MeasurementManager.Tests
                 client.Term();
                 ctrl.Term();
                 module.Stop();
+            }
+        }
+
+        [Fact]
+        public void UdpReceiveWaitsForOneWholeDatagram()
+        {
+            int port;
+            using (var probe = new UdpClient(0)) { port = ((IPEndPoint)probe.Client.LocalEndPoint).Port; }
+            var sock = new FennoTec.SocketBasic();
+            Assert.True(sock.Init(ProtocolType.Udp, "127.0.0.1", port, port) && sock.Open());
+            try
+            {
+                // 何も届いていないうちに受信を始める
+                var recv = Task.Run(() => { byte[] data; return sock.Recv(out data) ? data : null; });
+                Thread.Sleep(300);
+                using (var sender = new UdpClient())
+                {
+                    sender.Send(new byte[] { 1, 2, 3 }, 3, "127.0.0.1", port);
+                }
+                Assert.True(recv.Wait(5000));
+                Assert.Equal(new byte[] { 1, 2, 3 }, recv.Result);
+            }
+            finally
+            {
+                sock.Close();
             }
         }
     }
