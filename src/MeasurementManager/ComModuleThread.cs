@@ -188,7 +188,8 @@ namespace MeasurementManager
 
 
                     //データ受信
-                    foreach (var data in SerialPort.DataList)
+                    List<byte[]> DataList = SerialPort.TakeDataList();
+                    foreach (var data in DataList)
                     {
 
                         //ログ出力
@@ -211,7 +212,7 @@ namespace MeasurementManager
                     }
                     
                     //イベントキューに格納後、リストを消す。
-                    SerialPort.DataList.Clear();
+                    DataList.Clear();
 
 
                 }

@@ -151,7 +151,8 @@ namespace MeasurementManager
             if (IsOpen)
             {
                 //データ受信
-                foreach (var data in SerialPort.DataList)
+                List<byte[]> DataList = SerialPort.TakeDataList();
+                foreach (var data in DataList)
                 {
 
                     //ログ出力
@@ -177,7 +178,7 @@ namespace MeasurementManager
                 }
                 
                 //イベントキューに格納後、リストを消す。
-                SerialPort.DataList.Clear();
+                DataList.Clear();
 
             }
 
