@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 
 namespace MeasurementManager
@@ -109,8 +110,9 @@ namespace MeasurementManager
             StartList.AddRange(RecvData);
 
             // Drops leading bytes until the 0x18 start byte is found, so frame checks begin at the
-            // start marker. After this, the frame must be exactly 0x15 = 21 bytes long.
-            while (StartList[0] != 0x18)
+            // start marker. After this, the frame must be exactly 0x15 = 21 bytes long, which an
+            // empty frame fails as well.
+            while (StartList.Count() != 0 && StartList[0] != 0x18)
             {
                 StartList.RemoveAt(0);
 
@@ -248,8 +250,9 @@ namespace MeasurementManager
 
             double Val;
             // Parsing the five characters can still fail, for example with two dots, so the
-            // failure is reported against offsets 8 to 12.
-            if(!double.TryParse(tmp,out Val))
+            // failure is reported against offsets 8 to 12. The device always sends a dot, whatever
+            // the PC's regional settings.
+            if(!double.TryParse(tmp, NumberStyles.Float, CultureInfo.InvariantCulture, out Val))
             {
                 this.LastErrorPoint = "8～12";
                 this.SupposesData = "数値変換失敗";
@@ -293,7 +296,7 @@ namespace MeasurementManager
 
                 if (!isExist)
                 {
-                    this.LastErrorPoint = 14.ToString();
+                    this.LastErrorPoint = 15.ToString();
                     this.SupposesData = string.Format("正常な場合の受信データ：{0}", "締付け単位");
                     this.LastErrorMsg = string.Format("受信データ(文字変換後)：[{0}]", UnitChar);
                     goto BREAK;
@@ -301,7 +304,7 @@ namespace MeasurementManager
             }
             catch
             {
-                this.LastErrorPoint = 14.ToString();
+                this.LastErrorPoint = 15.ToString();
                 this.SupposesData = string.Format("正常な場合の受信データ：{0}", "締付け単位");
                 this.LastErrorMsg = string.Format("受信データ(文字変換後)：[{0}]", BitConverter.ToString(Byte));
                 goto BREAK;

@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace MeasurementManager.Tests
@@ -68,10 +70,20 @@ namespace MeasurementManager.Tests
             Assert.Equal(1.25, plus.Value);
             Assert.Equal("Nm", plus.Unit);
 
-            var minus = new TorqueModuleData();
-            Assert.True(minus.ConvertData(TorqueFrame("-", "12.50", "kgf*cm")));
-            Assert.Equal(-12.5, minus.Value);
-            Assert.Equal("kgf・cm", minus.Unit);
+            // 小数点がコンマの地域設定でも電文のドットで読む
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var minus = new TorqueModuleData();
+                Assert.True(minus.ConvertData(TorqueFrame("-", "12.50", "kgf*cm")));
+                Assert.Equal(-12.5, minus.Value);
+                Assert.Equal("kgf・cm", minus.Unit);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -81,8 +93,11 @@ namespace MeasurementManager.Tests
             Assert.False(data.ConvertData(TorqueFrame("+", " 1.25", "N*m").Take(20).ToArray()));
             Assert.Equal("電文長異常", data.SupposesData);
 
+            Assert.False(data.ConvertData(new byte[0]));
+            Assert.Equal("電文長異常", data.SupposesData);
+
             Assert.False(data.ConvertData(TorqueFrame("+", " 1.25", "Nm")));
-            Assert.Equal("14", data.LastErrorPoint);
+            Assert.Equal("15", data.LastErrorPoint);
             Assert.Equal("受信データ(文字変換後)：[Nm    ]", data.LastErrorMsg);
         }
     }
