@@ -456,7 +456,7 @@ namespace MeasurementManager
             }
 
             // トルクチェッカ更新ボタンクリックログ
-            this.ParentWindow.CommandLogWrite(String.Format("トルクチェッカ設定更新ボタンクリック"), this.ParentWindow.SysFile.Measure_Count.ToString());
+            this.ParentWindow.CommandLogWrite(String.Format("トルクチェッカ設定更新ボタンクリック"), string.Format("単位：{0} 下限値：{1} 上限値：{2}", (Global.TORQU_UNIT)this.TorquUnitSettingValue.SelectedIndex, lowerVal, upperVal));
 
             // 単位を変更時の処理
             if (this.ParentWindow.SysFile.TorquUnit != (Global.TORQU_UNIT)this.TorquUnitSettingValue.SelectedIndex)

@@ -246,7 +246,7 @@ namespace MeasurementManager
                 // Takes the path of the running module and swaps its extension. For example,
                 // C:\app\Tool.exe is saved as C:\app\Tool.xml.
                 string filepath = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-                filepath = filepath.Replace(Path.GetExtension(filepath), ".xml");
+                filepath = Path.ChangeExtension(filepath, ".xml");
                 file.Save(filepath);
             }
             catch (Exception ex)

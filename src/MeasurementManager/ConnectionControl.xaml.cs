@@ -628,24 +628,24 @@ namespace MeasurementManager
             //Combo Rate
             string buf = string.Format("{0}bps", ComPort.Baud_Rate);
             INDEX = ComboComRate.Items.IndexOf(buf);
-            // If the saved value has no matching text, IndexOf gives -1, which leaves the combo
-            // with no selection.
-            ComboComRate.SelectedIndex = INDEX;
+            // If the saved value has no matching text, IndexOf gives -1, and the first entry is
+            // selected instead, as for the port.
+            ComboComRate.SelectedIndex = Math.Max(INDEX, 0);
 
             //Combo DataBit
             buf = string.Format("{0}bit", ComPort.Data_Length);
             INDEX = ComboComDataBit.Items.IndexOf(buf);
-            ComboComDataBit.SelectedIndex = INDEX;
+            ComboComDataBit.SelectedIndex = Math.Max(INDEX, 0);
 
             //Combo Parity
             buf = ParitytoText(ComPort.Parity);
             INDEX = ComboComParity.Items.IndexOf(buf);
-            ComboComParity.SelectedIndex = INDEX;
+            ComboComParity.SelectedIndex = Math.Max(INDEX, 0);
 
             //Combo StopBit
             buf = string.Format("{0}bit", ComPort.Stop_Bit);
             INDEX = ComboComStopBit.Items.IndexOf(buf);
-            ComboComStopBit.SelectedIndex = INDEX;
+            ComboComStopBit.SelectedIndex = Math.Max(INDEX, 0);
 
             //Com Port Torque
             INDEX = ComboComPort.Items.IndexOf(TorquePort.Com_No);
@@ -658,22 +658,22 @@ namespace MeasurementManager
             //Combo Rate
             buf = string.Format("{0}bps", TorquePort.Baud_Rate);
             INDEX = ComboTorqueRate.Items.IndexOf(buf);
-            ComboTorqueRate.SelectedIndex = INDEX;
+            ComboTorqueRate.SelectedIndex = Math.Max(INDEX, 0);
 
             //Combo DataBit
             buf = string.Format("{0}bit", TorquePort.Data_Length);
             INDEX = ComboTorqueDataBit.Items.IndexOf(buf);
-            ComboTorqueDataBit.SelectedIndex = INDEX;
+            ComboTorqueDataBit.SelectedIndex = Math.Max(INDEX, 0);
 
             //Combo Parity
             buf = ParitytoText(TorquePort.Parity);
             INDEX = ComboTorqueParity.Items.IndexOf(buf);
-            ComboTorqueParity.SelectedIndex = INDEX;
+            ComboTorqueParity.SelectedIndex = Math.Max(INDEX, 0);
 
             //Combo StopBit
             buf = string.Format("{0}bit", TorquePort.Stop_Bit);
             INDEX = ComboTorqueStopBit.Items.IndexOf(buf);
-            ComboTorqueStopBit.SelectedIndex = INDEX;
+            ComboTorqueStopBit.SelectedIndex = Math.Max(INDEX, 0);
         }
         //*************************************************************************
         // 機　能： Parityを文字列に変換

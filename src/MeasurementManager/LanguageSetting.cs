@@ -193,8 +193,8 @@ namespace MeasurementManager
             try
             {
                 // Caption keys use the upper-case name of the MessageBoxImage as their ID.
-                // GetMessageCaption rebuilds the ID from Image.ToString().ToUpper(), so the ID
-                // string and the image given here must produce the same key.
+                // GetMessageCaption maps each image back to the ID given here, so the ID string
+                // and the image must stay paired.
                 MessageKey key = new MessageKey(Global.MODE.MESSAGE_CAPTION, "ASTERISK", MessageBoxImage.Asterisk, MessageKey.BOX.CAPTION);
                 MessageBox.Add(key, SetCaption(xml, language, key));
 
@@ -719,9 +719,10 @@ namespace MeasurementManager
         /// <returns></returns>
         public string GetMessageCaption(MessageBoxImage Image)
         {
-            // Enum name upper-cased, e.g. MessageBoxImage.Question gives "QUESTION". This matches
-            // the ID used when the caption was registered in Load.
-            string ID = Image.ToString().ToUpper();
+            // The ID registered in Load for the image. Error, Hand and Stop are one value, as are
+            // Information and Asterisk, and Warning and Exclamation, so the enum name is not used.
+            string ID = Image == MessageBoxImage.Hand ? "HAND" : Image == MessageBoxImage.Asterisk ? "ASTERISK"
+                      : Image == MessageBoxImage.Warning ? "WARNING" : Image.ToString().ToUpper();
             // Captions are stored under MESSAGE_CAPTION regardless of Target, so they are shared
             // by all screens.
             MessageKey TmpKey = new MessageKey(Global.MODE.MESSAGE_CAPTION, ID, Image, MessageKey.BOX.CAPTION);

@@ -700,11 +700,17 @@ namespace MeasurementManager
             // 数値に変換できた場合
             else if ( double.TryParse( ThresText, out num ) )
             {
-                // 図面上限より大きい or 下限より小さい場合
-                if ( Lower > num || Upper < num )
+                // 図面上限より大きい or 下限より小さい場合 (NaN も範囲外)
+                if ( Lower > num || Upper < num || double.IsNaN( num ) )
                 {
                     Ret = false;
                 }
+            }
+
+            // 数値に変換できない場合
+            else
+            {
+                Ret = false;
             }
 
             return Ret;
