@@ -125,7 +125,7 @@ namespace MeasurementManager.Tests
         }
 
         [Fact]
-        public void UdpReceiveWaitsForOneWholeDatagram()
+        public async Task UdpReceiveWaitsForOneWholeDatagram()
         {
             int port;
             using (var probe = new UdpClient(0)) { port = ((IPEndPoint)probe.Client.LocalEndPoint).Port; }
@@ -140,8 +140,8 @@ namespace MeasurementManager.Tests
                 {
                     sender.Send(new byte[] { 1, 2, 3 }, 3, "127.0.0.1", port);
                 }
-                Assert.True(recv.Wait(5000));
-                Assert.Equal(new byte[] { 1, 2, 3 }, recv.Result);
+                Assert.Same(recv, await Task.WhenAny(recv, Task.Delay(5000)));
+                Assert.Equal(new byte[] { 1, 2, 3 }, await recv);
             }
             finally
             {
