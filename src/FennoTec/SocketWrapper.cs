@@ -335,7 +335,9 @@ namespace FennoTec
                         {
                             // データが取得できるまで Peekでゴマかす
                             peek = soc.Receive(buf, SocketFlags.Peek);
-                            for (int j = 0; j < peek; ++j)
+                            // j stops where the whole Delimiter still fits in the peeked bytes, so
+                            // a full buffer ending in part of it is not searched past its end.
+                            for (int j = 0; j < peek - Math.Max(Delimiter.Count - 1, 0); ++j)
                             {
                                 int k = 0;
                                 foreach (byte d in Delimiter)

@@ -8,7 +8,7 @@ namespace MeasurementManager
         /// Filled by the serial receive callback and drained by the owning thread's Proc through
         /// TakeDataList. Both take DataLock.
         /// </summary>
-        public List<byte[]> DataList = new List<byte[]>();
+        private List<byte[]> DataList = new List<byte[]>();
         private readonly object DataLock = new object();
         protected override void ComServer(byte[] rcvData, out byte[] sndData)
         {
