@@ -54,8 +54,8 @@ namespace MeasurementManager
             PrevSysData = (AppSetting)SysData.Clone();
             Sock.UseDelimiter = true;
             // CR then LF ends each received telegram.
-            Sock.Delimiter.Add(13);
-            Sock.Delimiter.Add(10);
+            Sock.Delimiter.Add(Define.CR);
+            Sock.Delimiter.Add(Define.LF);
             Start();
             return true;
         }
@@ -239,9 +239,9 @@ namespace MeasurementManager
         /// <summary>
         /// 受信時異常発生出力文字列を作成する
         /// </summary>
-        private void InfoRecvError(string p)
+        private void InfoRecvError(string message)
         {
-            Log.LogCategory logData = new Log.LogCategory("受信異常発生", p);
+            Log.LogCategory logData = new Log.LogCategory("受信異常発生", message);
 
             log.LogWrite(Log.EM_LOGLEVEL.ERROR, logData);
         }

@@ -102,8 +102,8 @@ namespace MeasurementManager
 
             //区切り文字の設定
             List<byte> DelimiterList = new List<byte>();
-            DelimiterList.Add(13);
-            DelimiterList.Add(10);
+            DelimiterList.Add(Define.CR);
+            DelimiterList.Add(Define.LF);
             SerialPort.Delimiter = DelimiterList;
 
 

@@ -85,7 +85,7 @@ namespace MeasurementManager
             }
 
             //受信サイズの設定
-            SerialPort.RecvSize = 21;
+            SerialPort.RecvSize = Define.DATA_LENGTH;
 
 
             ConData = (Connection)SysCon.Clone();

@@ -56,10 +56,10 @@ namespace MeasurementManager
       log.ThreadName = "ControlThread";
 
       // Each worker takes this controller as its owner and runs with a 50 ms cycle.
-      this.ComThread = new ComModuleThread(this, "Com", 50);
-      this.HostThread = new HostModuleThread(this, "Host", 50);
-      this.ClientThread = new ClientModuleThread(this, "Client", 50);
-      this.TorqueThread = new ComTorqueThread(this, "Torque", 50);
+      this.ComThread = new ComModuleThread(this, "Com", Define.TIME_SPAN);
+      this.HostThread = new HostModuleThread(this, "Host", Define.TIME_SPAN);
+      this.ClientThread = new ClientModuleThread(this, "Client", Define.TIME_SPAN);
+      this.TorqueThread = new ComTorqueThread(this, "Torque", Define.TIME_SPAN);
     }
 
     /// <summary>

@@ -121,7 +121,7 @@ namespace MeasurementManager
             }
             else
             {
-                int casenum = 0;
+                int index = 0;
                 byte[] TempData = (byte[])data;
                 RecvByte = TempData;
 
@@ -141,9 +141,9 @@ namespace MeasurementManager
                 // Leading bytes before the first 'C' are dropped, so any noise ahead of the header
                 // is skipped. Every position reported later counts from this 'C', not from the
                 // start of the raw buffer.
-                while (Cut[casenum] != 'C')
+                while (Cut[index] != 'C')
                 {
-                    Cut.RemoveAt(casenum);
+                    Cut.RemoveAt(index);
                     if (Cut.Count() == 0)
                     {
                         LastErrorPoint = "詳細";
@@ -156,184 +156,184 @@ namespace MeasurementManager
                 // The checksum covers every byte from the 'C' through the ',' inclusive, summed as
                 // unsigned byte values.
                 int sum = 0;
-                sum += TempData[casenum];
-                ++casenum;
-                // Each IsShortData check comes before the byte at casenum is read, so a truncated
+                sum += TempData[index];
+                ++index;
+                // Each IsShortData check comes before the byte at index is read, so a truncated
                 // message fails with a length error instead of an index exception.
-                if (IsShortData(casenum, TempData))
+                if (IsShortData(index, TempData))
                 {
                     return Result;
                 }
-                if (TempData[casenum] != 'H')
+                if (TempData[index] != 'H')
                 {
-                    CreateErrorText(casenum, "H", TempData[casenum]);
+                    CreateErrorText(index, "H", TempData[index]);
                 }
                 else
                 {
-                    sum += TempData[casenum];
-                    ++casenum;
+                    sum += TempData[index];
+                    ++index;
                 #endregion ID検知
 
                     #region CH判定
                     string data_char = "";
                     // The channel takes one or two digits, ending at ':' or after two digits. A
                     // third digit is then reported as a missing colon.
-                    for (int i = 0; casenum < TempData.Length && TempData[casenum] != ':' && i < 2; ++i, ++casenum)
+                    for (int i = 0; index < TempData.Length && TempData[index] != ':' && i < Define.CHANNEL_LENGTH; ++i, ++index)
                     {
-                        if (TempData[casenum] < '0' || TempData[casenum] > '9')
+                        if (TempData[index] < '0' || TempData[index] > '9')
                         {
-                            CreateErrorText(casenum, "数値", TempData[casenum]);
+                            CreateErrorText(index, "数値", TempData[index]);
                             return Result;
                         }
-                        data_char += ((char)TempData[casenum]).ToString();
-                        sum += TempData[casenum];
+                        data_char += ((char)TempData[index]).ToString();
+                        sum += TempData[index];
                     }
                     int chData;
                     // An empty digit string (":" right after "CH") fails TryParse and is reported
                     // as a conversion failure.
                     if (!int.TryParse(data_char, out chData))
                     {
-                        this.LastErrorPoint = string.Format("{0}～{1}", casenum + 1 - data_char.Length, casenum);
+                        this.LastErrorPoint = string.Format("{0}～{1}", index + 1 - data_char.Length, index);
                         this.SupposesData = "数値変換失敗";
                         this.LastErrorMsg = string.Format("受信データ：[{0}]", data_char);
                         return Result;
                     }
                     // Only channels 1 to 30 are accepted, so "00" or "31" are rejected even though
                     // they parse.
-                    if (chData < 1 || chData > 30)
+                    if (chData < 1 || chData > Define.CH_COUNT)
                     {
-                        this.LastErrorPoint = string.Format("{0}～{1}", casenum + 1 - data_char.Length, casenum);
+                        this.LastErrorPoint = string.Format("{0}～{1}", index + 1 - data_char.Length, index);
                         this.SupposesData = "CH範囲外";
                         this.LastErrorMsg = string.Format("受信CH：[{0}]", chData);
                         return Result;
                     }
-                    if (IsShortData(casenum, TempData))
+                    if (IsShortData(index, TempData))
                     {
                         return Result;
                     }
-                    if (TempData[casenum] != ':')
+                    if (TempData[index] != ':')
                     {
-                        CreateErrorText(casenum, "コロン(:)", TempData[casenum]);
+                        CreateErrorText(index, "コロン(:)", TempData[index]);
                         return Result;
                     }
                     else
                     {
-                        sum += TempData[casenum];
-                        ++casenum;
+                        sum += TempData[index];
+                        ++index;
                     #endregion CH判定
 
                         #region AD値判定
                         string ad_char = "";
                         // The AD value takes up to four digits (0 to 9999) and ends at '-'.
-                        for (int i = 0; casenum < TempData.Length && TempData[casenum] != '-' && i < 4; ++i, ++casenum)
+                        for (int i = 0; index < TempData.Length && TempData[index] != '-' && i < Define.AD_LENGTH; ++i, ++index)
                         {
-                            if (TempData[casenum] < '0' || TempData[casenum] > '9')
+                            if (TempData[index] < '0' || TempData[index] > '9')
                             {
-                                CreateErrorText(casenum, "数値", TempData[casenum]);
+                                CreateErrorText(index, "数値", TempData[index]);
                                 return Result;
                             }
-                            ad_char += ((char)TempData[casenum]).ToString();
-                            sum += TempData[casenum];
+                            ad_char += ((char)TempData[index]).ToString();
+                            sum += TempData[index];
                         }
                         int AD;
                         if (!int.TryParse(ad_char, out AD))
                         {
-                            this.LastErrorPoint = string.Format("{0}～{1}", casenum + 1 - ad_char.Length, casenum);
+                            this.LastErrorPoint = string.Format("{0}～{1}", index + 1 - ad_char.Length, index);
                             this.SupposesData = "数値変換失敗";
                             this.LastErrorMsg = string.Format("受信データ：[{0}]", ad_char);
                             return Result;
                         }
-                        if (IsShortData(casenum, TempData))
+                        if (IsShortData(index, TempData))
                         {
                             return Result;
                         }
-                        if (TempData[casenum] != '-')
+                        if (TempData[index] != '-')
                         {
-                            CreateErrorText(casenum, "ハイフン(-)", TempData[casenum]);
+                            CreateErrorText(index, "ハイフン(-)", TempData[index]);
                             return Result;
                         }
                         else
                         {
-                            sum += TempData[casenum];
-                            ++casenum;
+                            sum += TempData[index];
+                            ++index;
                         #endregion AD値判定
 
                             #region Time判定
                             string time_char = "";
                             // The time field takes up to five digits in SIGNAL mode (0 to 99999)
                             // and up to four otherwise (0 to 9999 ms), ending at ','.
-                            for (int i = 0; casenum < TempData.Length && TempData[casenum] != ',' && i < (measurement == Global.MEASUREMENT_METHOD.SIGNAL ? 5 : 4); ++i, ++casenum)
+                            for (int i = 0; index < TempData.Length && TempData[index] != ',' && i < (measurement == Global.MEASUREMENT_METHOD.SIGNAL ? Define.SIGNAL_LENGTH : Define.TIME_LENGTH); ++i, ++index)
                             {
-                                if (TempData[casenum] < '0' || TempData[casenum] > '9')
+                                if (TempData[index] < '0' || TempData[index] > '9')
                                 {
-                                    CreateErrorText(casenum, "数値", TempData[casenum]);
+                                    CreateErrorText(index, "数値", TempData[index]);
                                     return Result;
                                 }
-                                time_char += ((char)TempData[casenum]).ToString();
-                                sum += TempData[casenum];
+                                time_char += ((char)TempData[index]).ToString();
+                                sum += TempData[index];
                             }
                             int time;
                             if (!int.TryParse(time_char, out time))
                             {
-                                this.LastErrorPoint = string.Format("{0}～{1}", casenum + 1 - time_char.Length, casenum);
+                                this.LastErrorPoint = string.Format("{0}～{1}", index + 1 - time_char.Length, index);
                                 this.SupposesData = "数値変換失敗";
                                 this.LastErrorMsg = string.Format("受信データ：[{0}]", time_char);
                                 return Result;
                             }
-                            if (IsShortData(casenum, TempData))
+                            if (IsShortData(index, TempData))
                             {
                                 return Result;
                             }
-                            if (TempData[casenum] != ',')
+                            if (TempData[index] != ',')
                             {
-                                CreateErrorText(casenum, "コンマ(,)", TempData[casenum]);
+                                CreateErrorText(index, "コンマ(,)", TempData[index]);
                                 return Result;
                             }
                             else
                             {
-                                sum += TempData[casenum];
+                                sum += TempData[index];
 
                                 #region CheckSum
                                 // Only the low 8 bits of the sum are compared. For example, a sum
                                 // of 0x2A7 must be followed by the byte 0xA7.
-                                int CalcSum = (sum & 0xFF);
+                                int CalcSum = (sum & Define.FF);
                                 // The byte after ',' is the raw checksum value, not an ASCII
                                 // digit, and it is not added to the sum.
-                                casenum++;
-                                if (IsShortData(casenum, TempData))
+                                index++;
+                                if (IsShortData(index, TempData))
                                 {
                                     return Result;
                                 }
-                                if (TempData[casenum] != CalcSum)
+                                if (TempData[index] != CalcSum)
                                 {
-                                    LastErrorPoint = (casenum + 1).ToString();
+                                    LastErrorPoint = (index + 1).ToString();
                                     SupposesData = string.Format("CheckSum異常　算出値:{0:X}", CalcSum);
-                                    LastErrorMsg = string.Format("実際の受信データ：[{0:X}]", TempData[casenum]);
+                                    LastErrorMsg = string.Format("実際の受信データ：[{0:X}]", TempData[index]);
                                     return Result;
                                 }
                                 #endregion CheckSum
 
                                 #region CRLF判定
                                 //CR判定
-                                ++casenum;
-                                if (IsShortData(casenum, TempData))
+                                ++index;
+                                if (IsShortData(index, TempData))
                                 {
                                     return Result;
                                 }
-                                if (TempData[casenum] != (byte)13)
+                                if (TempData[index] != Define.CR)
                                 {
-                                    CreateErrorText(casenum, "CR(\r)", TempData[casenum]);
+                                    CreateErrorText(index, "CR(\r)", TempData[index]);
                                     return Result;
                                 }
                                 //LF判定
-                                ++casenum;
-                                if (IsShortData(casenum, TempData))
+                                ++index;
+                                if (IsShortData(index, TempData))
                                 {
                                     return Result;
                                 }
-                                if (TempData[casenum] != (byte)10)
+                                if (TempData[index] != Define.LF)
                                 {
-                                    CreateErrorText(casenum, "LF(\n)", TempData[casenum]);
+                                    CreateErrorText(index, "LF(\n)", TempData[index]);
                                     return Result;
                                 }
                                 //ここまで来たら正常電文データ取得成功
@@ -403,7 +403,7 @@ namespace MeasurementManager
         public double GetSec()
         {
             // Always treats Time as milliseconds, whatever MeasurementMethod is.
-            return (double)Math.Round((decimal)Time / 1000, 2, MidpointRounding.AwayFromZero);
+            return (double)Math.Round((decimal)Time / Define.MM_SEC, 2, MidpointRounding.AwayFromZero);
         }
         #endregion 経過時間(秒)取得
 

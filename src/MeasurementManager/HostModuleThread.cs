@@ -123,10 +123,10 @@ namespace MeasurementManager
             PrevSysData = (AppSetting)sysdata.Clone();
 
             // 固定区切り文字取得
-            Delimiter.Add((byte)13);
+            Delimiter.Add(Define.CR);
             // Messages end with CR then LF, so Receive splits the stream on this two-byte
             // sequence.
-            Delimiter.Add((byte)10);
+            Delimiter.Add(Define.LF);
 
             // 処理開始
             Start();
@@ -331,7 +331,7 @@ namespace MeasurementManager
                 ThreadObj threadObj = new ThreadObj(new Thread(new ParameterizedThreadStart(TcpProc)), threadParam);
                 // Background threads do not keep the process alive after the main threads end.
                 threadObj.Thread.IsBackground = true;
-                threadObj.Thread.Start((Object)threadObj.Param);
+                threadObj.Thread.Start(threadObj.Param);
                 ClientTh.Add(threadObj);
 
                 // ログ出力

@@ -112,7 +112,7 @@ namespace MeasurementManager
             // Drops leading bytes until the 0x18 start byte is found, so frame checks begin at the
             // start marker. After this, the frame must be exactly 0x15 = 21 bytes long, which an
             // empty frame fails as well.
-            while (StartList.Count() != 0 && StartList[0] != 0x18)
+            while (StartList.Count() != 0 && StartList[0] != Define.CAN)
             {
                 StartList.RemoveAt(0);
 
@@ -125,7 +125,7 @@ namespace MeasurementManager
 
             RecvData = StartList.ToArray();
 
-            if(RecvData.Length != 0x15)
+            if(RecvData.Length != Define.DATA_LENGTH)
             {
                 this.LastErrorPoint = "詳細";
                 this.SupposesData = "電文長異常";
@@ -136,31 +136,31 @@ namespace MeasurementManager
                 goto BREAK;
             }
 
-            if (RecvData[(int)MESSAGE.SPACE1] != 0x20)
+            if (RecvData[(int)MESSAGE.SPACE1] != Define.SPACE)
             {
                 CreateErrorText(RecvData, MESSAGE.SPACE1);
                 goto BREAK;
             }
 
-            if (RecvData[(int)MESSAGE.SPACE2] != 0x20)
+            if (RecvData[(int)MESSAGE.SPACE2] != Define.SPACE)
             {
                 CreateErrorText(RecvData, MESSAGE.SPACE2);
                 goto BREAK;
             }
 
-            if (RecvData[(int)MESSAGE.SPACE3] != 0x20)
+            if (RecvData[(int)MESSAGE.SPACE3] != Define.SPACE)
             {
                 CreateErrorText(RecvData, MESSAGE.SPACE3);
                 goto BREAK;
             }
 
-            if (RecvData[(int)MESSAGE.SO] != 0x0e)
+            if (RecvData[(int)MESSAGE.SO] != Define.SO)
             {
                 CreateErrorText(RecvData, MESSAGE.SO);
                 goto BREAK;
             }
 
-            if (RecvData[(int)MESSAGE.SPACE4] != 0x20)
+            if (RecvData[(int)MESSAGE.SPACE4] != Define.SPACE)
             {
                 CreateErrorText(RecvData, MESSAGE.SPACE4);
                 goto BREAK;
@@ -170,11 +170,11 @@ namespace MeasurementManager
 
             // A '+' or '-' sign character becomes a multiplier of +1 or -1. Any other byte is
             // rejected.
-            if (RecvData[(int)MESSAGE.UNIT] == 0x2b)
+            if (RecvData[(int)MESSAGE.UNIT] == Define.PLUS)
             {
                 sign = 1;
             }
-            else if (RecvData[(int)MESSAGE.UNIT] == 0x2d)
+            else if (RecvData[(int)MESSAGE.UNIT] == Define.MINUS)
             {
                 sign = -1;
             }
@@ -188,8 +188,8 @@ namespace MeasurementManager
 
             // Each numeric byte must be a digit, a space or '.'. This lets the five characters
             // hold a padded decimal such as " 12.5".
-            if (RecvData[(int)MESSAGE.NUM1] >= 0x30 && RecvData[(int)MESSAGE.NUM1] <= 0x39
-                || RecvData[(int)MESSAGE.NUM1] == 0x20 || RecvData[(int)MESSAGE.NUM1] == 0x2e)
+            if (RecvData[(int)MESSAGE.NUM1] >= Define.ZERO && RecvData[(int)MESSAGE.NUM1] <= Define.NINE
+                || RecvData[(int)MESSAGE.NUM1] == Define.SPACE || RecvData[(int)MESSAGE.NUM1] == Define.DOT)
             {
             }
             else
@@ -200,8 +200,8 @@ namespace MeasurementManager
 
             tmp += ((char)RecvData[(int)MESSAGE.NUM1]).ToString();
 
-            if (RecvData[(int)MESSAGE.NUM2] >= 0x30 && RecvData[(int)MESSAGE.NUM2] <= 0x39
-                || RecvData[(int)MESSAGE.NUM2] == 0x20 || RecvData[(int)MESSAGE.NUM2] == 0x2e)
+            if (RecvData[(int)MESSAGE.NUM2] >= Define.ZERO && RecvData[(int)MESSAGE.NUM2] <= Define.NINE
+                || RecvData[(int)MESSAGE.NUM2] == Define.SPACE || RecvData[(int)MESSAGE.NUM2] == Define.DOT)
             {
             }
             else
@@ -212,8 +212,8 @@ namespace MeasurementManager
 
             tmp += ((char)RecvData[(int)MESSAGE.NUM2]).ToString();
 
-            if (RecvData[(int)MESSAGE.NUM3] >= 0x30 && RecvData[(int)MESSAGE.NUM3] <= 0x39
-                || RecvData[(int)MESSAGE.NUM3] == 0x20 || RecvData[(int)MESSAGE.NUM3] == 0x2e)
+            if (RecvData[(int)MESSAGE.NUM3] >= Define.ZERO && RecvData[(int)MESSAGE.NUM3] <= Define.NINE
+                || RecvData[(int)MESSAGE.NUM3] == Define.SPACE || RecvData[(int)MESSAGE.NUM3] == Define.DOT)
             {
             }
             else
@@ -224,8 +224,8 @@ namespace MeasurementManager
 
             tmp += ((char)RecvData[(int)MESSAGE.NUM3]).ToString();
 
-            if (RecvData[(int)MESSAGE.NUM4] >= 0x30 && RecvData[(int)MESSAGE.NUM4] <= 0x39
-                || RecvData[(int)MESSAGE.NUM4] == 0x20 || RecvData[(int)MESSAGE.NUM4] == 0x2e)
+            if (RecvData[(int)MESSAGE.NUM4] >= Define.ZERO && RecvData[(int)MESSAGE.NUM4] <= Define.NINE
+                || RecvData[(int)MESSAGE.NUM4] == Define.SPACE || RecvData[(int)MESSAGE.NUM4] == Define.DOT)
             {
             }
             else
@@ -236,8 +236,8 @@ namespace MeasurementManager
 
             tmp += ((char)RecvData[(int)MESSAGE.NUM4]).ToString();
 
-            if (RecvData[(int)MESSAGE.NUM5] >= 0x30 && RecvData[(int)MESSAGE.NUM5] <= 0x39
-                || RecvData[(int)MESSAGE.NUM5] == 0x20 || RecvData[(int)MESSAGE.NUM5] == 0x2e)
+            if (RecvData[(int)MESSAGE.NUM5] >= Define.ZERO && RecvData[(int)MESSAGE.NUM5] <= Define.NINE
+                || RecvData[(int)MESSAGE.NUM5] == Define.SPACE || RecvData[(int)MESSAGE.NUM5] == Define.DOT)
             {
             }
             else
@@ -262,13 +262,13 @@ namespace MeasurementManager
             // Example: the sign '-' followed by " 12.5" gives -12.5.
             Val = Val * sign;
 
-            if (RecvData[(int)MESSAGE.SPACE5] != 0x20)
+            if (RecvData[(int)MESSAGE.SPACE5] != Define.SPACE)
             {
                 CreateErrorText(RecvData, MESSAGE.SPACE5);
                 goto BREAK;
             }
 
-            if (RecvData[(int)MESSAGE.SI] != 0x0f)
+            if (RecvData[(int)MESSAGE.SI] != Define.SI)
             {
                 CreateErrorText(RecvData, MESSAGE.SI);
                 goto BREAK;
@@ -280,7 +280,7 @@ namespace MeasurementManager
                 // Copies offsets 14 to 19, from N through SPACE8, and compares the trimmed text
                 // with the TORQU_UNIT_COMM entries. On a match, the display string is taken from
                 // TORQU_UNIT_STR at the same index.
-                Buffer.BlockCopy(RecvData, 14, Byte, 0, Byte.Length);
+                Buffer.BlockCopy(RecvData, (int)MESSAGE.N, Byte, 0, Byte.Length);
                 string UnitChar = Encoding.GetEncoding("shift_jis").GetString(Byte);
                 bool isExist = false;
 
@@ -310,7 +310,7 @@ namespace MeasurementManager
                 goto BREAK;
             }
 
-            if (RecvData[(int)MESSAGE.CR] != 0x0d)
+            if (RecvData[(int)MESSAGE.CR] != Define.CR)
             {
                 CreateErrorText(RecvData, MESSAGE.CR);
                 goto BREAK;
@@ -331,7 +331,7 @@ namespace MeasurementManager
         {
             this.LastErrorPoint = (((int)Index) + 1).ToString();
             this.SupposesData = string.Format("正常な場合の受信データ：{0}", Index.ToString());
-            this.LastErrorMsg = string.Format("受信データ(文字変換後)：[{0}]", (char)Data[(int)Index]); ;
+            this.LastErrorMsg = string.Format("受信データ(文字変換後)：[{0}]", (char)Data[(int)Index]);
         }
 
         /// <summary>
