@@ -418,9 +418,9 @@ namespace MeasurementManager
                 return;
             }
             // 選択中の単位で設定可能な下限値を取得
-            lowerLimt = Define.TORQU_LIMIT_RANGE[this.TorquUnitSettingValue.SelectedIndex, 0];
+            lowerLimt = Define.TORQU_LIMIT_RANGE[this.TorquUnitSettingValue.SelectedIndex, (int)Define.RANGE.LOWER];
             // 選択中の単位で設定可能な上限値を取得
-            upperLimt = Define.TORQU_LIMIT_RANGE[this.TorquUnitSettingValue.SelectedIndex, 1];
+            upperLimt = Define.TORQU_LIMIT_RANGE[this.TorquUnitSettingValue.SelectedIndex, (int)Define.RANGE.UPPER];
             // Both bounds must lie inside the limits of the selected unit, and the lower bound
             // must be strictly below the upper bound, so equal values are rejected.
             if(lowerVal < lowerLimt || upperLimt < upperVal)
@@ -633,19 +633,19 @@ namespace MeasurementManager
                 // table.
                 case 0:
                      this.TorquRangeLowerSettingValue.Text = "0";
-                     this.TorquRangeUpperSettingValue.Text = Define.TORQU_LIMIT_RANGE[0, 1].ToString();
+                     this.TorquRangeUpperSettingValue.Text = Define.TORQU_LIMIT_RANGE[0, (int)Define.RANGE.UPPER].ToString();
                     break;
                 case 1:
                      this.TorquRangeLowerSettingValue.Text = "0";
-                     this.TorquRangeUpperSettingValue.Text = Define.TORQU_LIMIT_RANGE[1, 1].ToString();
+                     this.TorquRangeUpperSettingValue.Text = Define.TORQU_LIMIT_RANGE[1, (int)Define.RANGE.UPPER].ToString();
                     break;
                 case 2:
                      this.TorquRangeLowerSettingValue.Text = "0";
-                     this.TorquRangeUpperSettingValue.Text = Define.TORQU_LIMIT_RANGE[2, 1].ToString();
+                     this.TorquRangeUpperSettingValue.Text = Define.TORQU_LIMIT_RANGE[2, (int)Define.RANGE.UPPER].ToString();
                     break;
                 case 3:
                      this.TorquRangeLowerSettingValue.Text = "0";
-                     this.TorquRangeUpperSettingValue.Text = Define.TORQU_LIMIT_RANGE[3, 1].ToString();
+                     this.TorquRangeUpperSettingValue.Text = Define.TORQU_LIMIT_RANGE[3, (int)Define.RANGE.UPPER].ToString();
                     break;
                 // This case covers an index outside the four known units, including -1 when
                 // nothing is selected.
@@ -657,8 +657,8 @@ namespace MeasurementManager
             // The label shows the allowed range of the selected unit, taken from the text table
             // rather than the numeric one.
             TorquRangeSettingText.Content = LanData.GetWindowText("RANGE_SETTING") + string.Format(" ({0}～{1})",
-                                                                  Define.TORQU_LIMIT_RANGE_STR[TorquUnitSettingValue.SelectedIndex, 0].ToString(),
-                                                                  Define.TORQU_LIMIT_RANGE_STR[TorquUnitSettingValue.SelectedIndex, 1].ToString());
+                                                                  Define.TORQU_LIMIT_RANGE_STR[TorquUnitSettingValue.SelectedIndex, (int)Define.RANGE.LOWER],
+                                                                  Define.TORQU_LIMIT_RANGE_STR[TorquUnitSettingValue.SelectedIndex, (int)Define.RANGE.UPPER]);
 
             ButtonImageSet();
         }
@@ -788,8 +788,8 @@ namespace MeasurementManager
             //トルクチェッカ単位設定
             TorquUnitSettingValue.SelectedIndex = (int)ParentWindow.SysFile.TorquUnit;
             TorquRangeSettingText.Content = LanData.GetWindowText("RANGE_SETTING") + string.Format(" ({0}～{1})",
-                                                                  Define.TORQU_LIMIT_RANGE_STR[(int)ParentWindow.SysFile.TorquUnit, 0].ToString(),
-                                                                  Define.TORQU_LIMIT_RANGE_STR[(int)ParentWindow.SysFile.TorquUnit, 1].ToString());
+                                                                  Define.TORQU_LIMIT_RANGE_STR[(int)ParentWindow.SysFile.TorquUnit, (int)Define.RANGE.LOWER],
+                                                                  Define.TORQU_LIMIT_RANGE_STR[(int)ParentWindow.SysFile.TorquUnit, (int)Define.RANGE.UPPER]);
 
             // トルク測定範囲
             TorquRangeLowerSettingValue.Text = ParentWindow.SysFile.TorquRangeLower.ToString();

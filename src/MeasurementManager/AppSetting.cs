@@ -122,7 +122,7 @@ namespace MeasurementManager
             this.Equip_Name = "新規追加機器";
             this.History_Output = false;
             this.History_Output_Path = "";
-            this.Measure_Count = 99;
+            this.Measure_Count = Define.DEF_COUNT;
             this.TorqueCon = new Connection(true);
             this.Language = Global.LANGUAGE.JAPANESE;
             this.CurrentCon = new Connection(false);
@@ -131,7 +131,7 @@ namespace MeasurementManager
             this.E_Client_Port = 1024;
             this.E_Host_IP = "192.168.210.1";
             this.E_Host_Port = 51001;
-            this.Channel = new Channel[30];
+            this.Channel = new Channel[Define.CH_COUNT];
             this.TorquUnit = Global.TORQU_UNIT.NM;
             this.TorquRangeLower = 0;
             // The upper limit is looked up by unit. If the unit changes, this value has to be
@@ -141,7 +141,7 @@ namespace MeasurementManager
             
             // The 30 entries here must match the 30 CHANNEL_nn elements that Load reads and Write
             // produces.
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < Define.CH_COUNT; i++)
             {
                 this.Channel[i] = new Channel(this.TorquUnit, this.MesurementMethod);
             }
@@ -194,7 +194,7 @@ namespace MeasurementManager
 
                 // Channel element names are 1-based and padded to two digits, so array index 0
                 // maps to CHANNEL_01 and index 29 maps to CHANNEL_30.
-                for (int i = 0; i < 30; i++)
+                for (int i = 0; i < Define.CH_COUNT; i++)
                 {
                     this.Channel[i].coefficient = Convert.ToDouble(GetText(xml, string.Format("CHANNEL_{0:00}",(i + 1)), "COEFFICIENT"));
                     this.Channel[i].Update_Time = GetText(xml, string.Format("CHANNEL_{0:00}", (i + 1)), "UPDATE_TIME");
@@ -235,7 +235,7 @@ namespace MeasurementManager
                 root.AppendChild(CreateRoot(file, "PARAM"));
                 root.AppendChild(CreateRoot(file, "TORQUE_CHECKER"));
                 root.AppendChild(CreateRoot(file, "CURRENT_MEASURE"));
-                for(int i = 0; i < 30; i++)
+                for(int i = 0; i < Define.CH_COUNT; i++)
                 {
                     root.AppendChild(CreateRoot(file, "CHANNEL", i));
                 }
@@ -341,7 +341,7 @@ namespace MeasurementManager
         /// </summary>
         public void ClearChannelData()
         {
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < Define.CH_COUNT; i++)
             {
                 this.Channel[i] = new Channel(this.TorquUnit,this.MesurementMethod);
             }
@@ -353,7 +353,7 @@ namespace MeasurementManager
         /// </summary>
         public void ClearChannelDataMeasureMethod()
         {
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < Define.CH_COUNT; i++)
             {
                 this.Channel[i].time_lower = 0;
                 this.Channel[i].time_upper = Define.MEASUREMENT_LIMIT_RANGE[(int)this.MesurementMethod, (int)Define.RANGE.UPPER] ;

@@ -228,18 +228,18 @@ namespace MeasurementManager
             {
                System.Windows.MessageBox.Show(string.Format("{0}\n[{1}～{2}]",
                  LanData.GetMessageText("SET_CURRENT_WARNING", MessageBoxImage.Exclamation),
-                 1, 99999),
+                 Define.CURRENT_LOWER_VALUE, Define.CURRENT_UPPER_VALUE),
                  LanData.GetMessageCaption(MessageBoxImage.Exclamation),
                  MessageBoxButton.OK, MessageBoxImage.Exclamation);
                return;
             }
             // 範囲外判定
-            if (value < 1
-             || value > 99999)
+            if (value < Define.CURRENT_LOWER_VALUE
+             || value > Define.CURRENT_UPPER_VALUE)
             {
                System.Windows.MessageBox.Show(string.Format("{0}\n[{1}～{2}]",
                  LanData.GetMessageText("SET_CURRENT_WARNING", MessageBoxImage.Exclamation),
-                 1, 99999),
+                 Define.CURRENT_LOWER_VALUE, Define.CURRENT_UPPER_VALUE),
                  LanData.GetMessageCaption(MessageBoxImage.Exclamation),
                  MessageBoxButton.OK, MessageBoxImage.Exclamation);
                return;
@@ -793,10 +793,10 @@ namespace MeasurementManager
                   // When the measure count is 99 every calculated factor counts as complete, with
                   // no popup; otherwise it is complete only once count equals the measure count,
                   // and the popup shows only for readings received from the modules.
-                  if ((MeasureCount == 99) || (count == MeasureCount))
+                  if ((MeasureCount == Define.DEF_COUNT) || (count == MeasureCount))
                   {
                      // 測定回数指定が99以外の場合のみ通知
-                     if (MeasureCount != 99)
+                     if (MeasureCount != Define.DEF_COUNT)
                      {
                         // 自動登録判定
                          if (mode == true)

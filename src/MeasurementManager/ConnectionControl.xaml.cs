@@ -232,7 +232,7 @@ namespace MeasurementManager
                         return;
                     }
                     // 0 to 65535 is the full TCP/UDP port range. 0 is allowed here.
-                    if (tmp_port < 0 || tmp_port > 65535)
+                    if (tmp_port < Define.PORT_LOWER_VALUE || tmp_port > Define.PORT_UPPER_VALUE)
                     {
                         System.Windows.MessageBox.Show(LanData.GetMessageText("SET_DESTINATION_PORT_WARNING", System.Windows.MessageBoxImage.Warning), LanData.GetMessageCaption(System.Windows.MessageBoxImage.Warning),
                             System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
@@ -281,7 +281,7 @@ namespace MeasurementManager
                             System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                         return;
                     }
-                    if (tmp_port < 0 || tmp_port > 65535)
+                    if (tmp_port < Define.PORT_LOWER_VALUE || tmp_port > Define.PORT_UPPER_VALUE)
                     {
                         System.Windows.MessageBox.Show(LanData.GetMessageText("SET_STANDBY_PORT_WARNING", System.Windows.MessageBoxImage.Warning), LanData.GetMessageCaption(System.Windows.MessageBoxImage.Warning),
                             System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
@@ -481,7 +481,7 @@ namespace MeasurementManager
             //値が変わっているかどうか。
             if (CurrentChange)
             {
-                RegistImage.Source = Global.GetImage("../Resources/comp_mini_change.png"); ;
+                RegistImage.Source = Global.GetImage("../Resources/comp_mini_change.png");
                 IsChangeColor = true;
             }
             else
@@ -500,7 +500,7 @@ namespace MeasurementManager
             //戻るボタンの色。
             if (IsChangeColor)
             {
-                BackImage.Source = Global.GetImage("../Resources/back_mini_change.png"); ;
+                BackImage.Source = Global.GetImage("../Resources/back_mini_change.png");
             }
             else
             {
@@ -575,7 +575,7 @@ namespace MeasurementManager
         {
             // This fills COM1 to COM50. Both port combos get identical lists, which
             // ComboDataSelect relies on.
-            for (int i = 1; i <= 50; i++)
+            for (int i = Define.COM_LOWER; i <= Define.COM_UPPER; i++)
             {
                 string comport = "COM" + i.ToString();
                 ComboComPort.Items.Add(comport);
@@ -691,10 +691,10 @@ namespace MeasurementManager
                     buf = LanData.GetWindowText("NONE");
                     break;
                 case AppSetting.PARITY.ODD:
-                    buf = LanData.GetWindowText("ODD"); ;
+                    buf = LanData.GetWindowText("ODD");
                     break;
                 case AppSetting.PARITY.EVEN:
-                    buf = LanData.GetWindowText("EVEN"); ;
+                    buf = LanData.GetWindowText("EVEN");
                     break;
             }
             return buf;

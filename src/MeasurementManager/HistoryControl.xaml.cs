@@ -64,8 +64,8 @@ namespace MeasurementManager
             InitializeComponent();
             IsInit = true;
             DateTime Base_Day = DateTime.Now;
-            FromDay = new DateTime(Base_Day.Year, Base_Day.Month, Base_Day.Day, 0, 0, 0);
-            ToDay = FromDay.AddDays(1);
+            FromDay = new DateTime(Base_Day.Year, Base_Day.Month, Base_Day.Day, Define.DEF_HOUR, Define.DEF_MIN, Define.DEF_SEC);
+            ToDay = FromDay.AddDays(Define.ADD_DAY);
             TargetChannel = null;
             TorqueResult = RESULT.NONE;
             TimeResult = RESULT.NONE;
@@ -187,7 +187,7 @@ namespace MeasurementManager
 
             foreach (string[] Lines in InData)
             {
-                if (Lines.Length < 9)
+                if (Lines.Length < Define.HISTORY_DATA_COUNT)
                 {
                     continue;
                 }
@@ -430,7 +430,7 @@ namespace MeasurementManager
         {
             // A timestamp that is not exactly 23 characters leaves every property null; DataChaeck
             // then rejects the row because Channel is null.
-            if (datetime.Length != 23)
+            if (datetime.Length != Define.DATETIME_LENGTH)
             {
                 return;
             }

@@ -95,7 +95,7 @@ namespace MeasurementManager
             
 
             //制御スレッド始動
-            CtrTread = new ControlThread(this, 50, SysFile);
+            CtrTread = new ControlThread(this, Define.TIME_SPAN, SysFile);
             if (CtrTread.Init()==false)
             {
                 // Term is called even though Init failed, to stop anything Init had already

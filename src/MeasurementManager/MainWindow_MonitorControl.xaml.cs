@@ -131,7 +131,7 @@ namespace MeasurementManager
 			WorkChannelValue.Content = data.CH;
             // Anything above 999.999 is shown as "OF" (overflow), but the real value is still
             // passed to the judgement, so it fails only if it exceeds the upper limit.
-            if (torque_value > 999.999)
+            if (torque_value > Define.TORQUE_UPPER_VALUE)
             {
                 TorqueValue.Content = "OF";
             }
@@ -244,7 +244,7 @@ namespace MeasurementManager
                 string tmp_torque = torque_value.ToString("F3");
 				string torque_unit = Global.TORQU_UNIT_STR[(int)ParentWindow.SysFile.TorquUnit];
 				string mesurement_method = Global.MEASUREMENT_METHOD_STR[(int)ParentWindow.SysFile.MesurementMethod];
-                if (torque_value > 999.999)
+                if (torque_value > Define.TORQUE_UPPER_VALUE)
                 {
                     tmp_torque = "OF";
                 }
@@ -359,7 +359,7 @@ namespace MeasurementManager
 				string tmp_torque = torque_value.ToString("F3");
 				string torque_unit = Global.TORQU_UNIT_STR[(int)ParentWindow.SysFile.TorquUnit];
 				string mesurement_method = Global.MEASUREMENT_METHOD_STR[(int)ParentWindow.SysFile.MesurementMethod];
-				if (torque_value > 999.999)
+				if (torque_value > Define.TORQUE_UPPER_VALUE)
 				{
 					tmp_torque = "OF";
 				}

@@ -117,7 +117,7 @@ namespace MeasurementManager
             DateTime today = DateTime.Now;
             FromDay.Text = today.ToString();
             // Sets the range from today 00:00 to tomorrow 00:00.
-            ToDay.Text = today.AddDays(1.0).ToString();
+            ToDay.Text = today.AddDays(Define.ADD_DAY).ToString();
             FromHours.SelectedIndex = 0;
             FromMin.SelectedIndex = 0;
             ToHours.SelectedIndex = 0;

@@ -460,7 +460,7 @@ namespace MeasurementManager
             DataList = new List<GridData>();
 
             // データリストの作成
-            for ( int i = 1; i <= 30; ++i )
+            for ( int i = 1; i <= Define.CH_COUNT; ++i )
             {
                 // チャンネル情報を取得する
                 Channel CH = ParentWindow.SysFile.Channel[i - 1];
@@ -587,26 +587,26 @@ namespace MeasurementManager
             double coefficien = 0;
             // Checks run in order and stop at the first failure. Only one warning is shown, for
             // the earliest invalid field.
-            if ( !CheckThreshold( TorqueCoefficientValue.Text, 1e-10, 9.9999999999, out coefficien ) )
+            if ( !CheckThreshold( TorqueCoefficientValue.Text, Define.COEFFICIENT_LOWER_VALUE, Define.COEFFICIENT_UPPER_VALUE, out coefficien ) )
             {
                 // F10 shows the lower bound as 0.0000000001 instead of 1E-10.
-                ErrMes = LanData.GetMessageText( "SET_COEFFICIENT_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0:F10}～{1}]", 1e-10, 9.9999999999 );
+                ErrMes = LanData.GetMessageText( "SET_COEFFICIENT_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0:F10}～{1}]", Define.COEFFICIENT_LOWER_VALUE, Define.COEFFICIENT_UPPER_VALUE );
             }
 
             // トルク出力下限判定値チェック
             double torqu_lower = 0;
             // Column 1 of TORQU_LIMIT_RANGE is used as the upper bound for the selected unit. Both
             // torque limits are checked from 0 up to that bound.
-            if ( ErrMes == "" && !CheckThreshold( TorqueLowerValue.Text, 0, Define.TORQU_LIMIT_RANGE[(int)ParentWindow.SysFile.TorquUnit, 1], out torqu_lower ) )
+            if ( ErrMes == "" && !CheckThreshold( TorqueLowerValue.Text, Define.TORQUE_LOWER_VALUE, Define.TORQU_LIMIT_RANGE[(int)ParentWindow.SysFile.TorquUnit, (int)Define.RANGE.UPPER], out torqu_lower ) )
             {
-                ErrMes = LanData.GetMessageText( "TORQUE_LOWER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", 0d, Define.TORQU_LIMIT_RANGE[(int)ParentWindow.SysFile.TorquUnit, 1] );
+                ErrMes = LanData.GetMessageText( "TORQUE_LOWER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", Define.TORQUE_LOWER_VALUE, Define.TORQU_LIMIT_RANGE[(int)ParentWindow.SysFile.TorquUnit, (int)Define.RANGE.UPPER] );
             }
 
             // トルク出力上限判定値チェック
             double torqu_upper = 0;
-            if ( ErrMes == "" && !CheckThreshold( TorqueUpperValue.Text, 0, Define.TORQU_LIMIT_RANGE[(int)ParentWindow.SysFile.TorquUnit, 1], out torqu_upper ) )
+            if ( ErrMes == "" && !CheckThreshold( TorqueUpperValue.Text, Define.TORQUE_LOWER_VALUE, Define.TORQU_LIMIT_RANGE[(int)ParentWindow.SysFile.TorquUnit, (int)Define.RANGE.UPPER], out torqu_upper ) )
             {
-                ErrMes = LanData.GetMessageText( "TORQUE_UPPER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", 0d, Define.TORQU_LIMIT_RANGE[(int)ParentWindow.SysFile.TorquUnit, 1] );
+                ErrMes = LanData.GetMessageText( "TORQUE_UPPER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", Define.TORQUE_LOWER_VALUE, Define.TORQU_LIMIT_RANGE[(int)ParentWindow.SysFile.TorquUnit, (int)Define.RANGE.UPPER] );
             }
 
             // 下限判定値より上限判定値が小さい場合
@@ -622,15 +622,15 @@ namespace MeasurementManager
             if ( ErrMes == "" && ParentWindow.SysFile.MesurementMethod == Global.MEASUREMENT_METHOD.SIGNAL )
             {
                 // 角度方式の場合
-                if ( !CheckThreshold( ScrewLowerValue.Text, 0, 60000, out fastenlamp_lower ) )
+                if ( !CheckThreshold( ScrewLowerValue.Text, Define.SIGNAL_LOWER_VALUE, Define.SIGNAL_UPPER_VALUE, out fastenlamp_lower ) )
                 {
-                    ErrMes = LanData.GetMessageText( "SIGNAL_LOWER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", 0d, 60000d );
+                    ErrMes = LanData.GetMessageText( "SIGNAL_LOWER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", Define.SIGNAL_LOWER_VALUE, Define.SIGNAL_UPPER_VALUE );
                 }
             }
-            else if ( ErrMes == "" && !CheckThreshold( ScrewLowerValue.Text, 0, 9.99, out fastenlamp_lower ) )
+            else if ( ErrMes == "" && !CheckThreshold( ScrewLowerValue.Text, Define.TIME_LOWER_VALUE, Define.TIME_UPPER_VALUE, out fastenlamp_lower ) )
             {
                 // 時間方式の場合
-                ErrMes = LanData.GetMessageText( "TIME_LOWER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", 0d, 9.99 );
+                ErrMes = LanData.GetMessageText( "TIME_LOWER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", Define.TIME_LOWER_VALUE, Define.TIME_UPPER_VALUE );
             }
 
             // ネジ締結上限判定値チェック[ 締付け判定：角度回転 or 時間回転 ]
@@ -638,15 +638,15 @@ namespace MeasurementManager
             if ( ErrMes == "" && ParentWindow.SysFile.MesurementMethod == Global.MEASUREMENT_METHOD.SIGNAL )
             {
                 // 角度方式の場合
-                if ( !CheckThreshold( ScrewUpperValue.Text, 0, 60000, out fastenlamp_upper ) )
+                if ( !CheckThreshold( ScrewUpperValue.Text, Define.SIGNAL_LOWER_VALUE, Define.SIGNAL_UPPER_VALUE, out fastenlamp_upper ) )
                 {
-                    ErrMes = LanData.GetMessageText( "SIGNAL_UPPER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", 0d, 60000d );
+                    ErrMes = LanData.GetMessageText( "SIGNAL_UPPER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", Define.SIGNAL_LOWER_VALUE, Define.SIGNAL_UPPER_VALUE );
                 }
             }
-            else if ( ErrMes == "" && !CheckThreshold( ScrewUpperValue.Text, 0, 9.99, out fastenlamp_upper ) )
+            else if ( ErrMes == "" && !CheckThreshold( ScrewUpperValue.Text, Define.TIME_LOWER_VALUE, Define.TIME_UPPER_VALUE, out fastenlamp_upper ) )
             {
                 // 時間方式の場合
-                ErrMes = LanData.GetMessageText( "TIME_UPPER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", 0d, 9.99 );
+                ErrMes = LanData.GetMessageText( "TIME_UPPER_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0}～{1}]", Define.TIME_LOWER_VALUE, Define.TIME_UPPER_VALUE );
             }
 
             // 下限判定値より上限判定値が小さい場合

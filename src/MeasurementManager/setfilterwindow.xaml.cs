@@ -45,7 +45,7 @@ namespace MeasurementManager
 
 			var ch = new List<string>();
 			ch.Add(this.LanData.GetWindowText("NONE"));
-			for (int i = 1; i <= 30; i++)
+			for (int i = 1; i <= Define.CH_COUNT; i++)
 			{
 				ch.Add(string.Format("CH{0}", i.ToString()));
 			}
