@@ -19,12 +19,12 @@ namespace MeasurementManager
         public static void Main()
         {
             // 二重起動対策
-            string CurrentPass = System.Reflection.Assembly.GetEntryAssembly().Location;
+            string CurrentPath = System.Reflection.Assembly.GetEntryAssembly().Location;
             // A named kernel object may not contain backslashes, so the path separators are
             // replaced. The same executable path then always maps to the same name.
-            CurrentPass = CurrentPass.Replace( '\\', '_' );
+            CurrentPath = CurrentPath.Replace( '\\', '_' );
             bool Created;
-            using ( System.Threading.Semaphore Semaphore = new System.Threading.Semaphore( 1, 1, CurrentPass, out Created ) )
+            using ( System.Threading.Semaphore Semaphore = new System.Threading.Semaphore( 1, 1, CurrentPath, out Created ) )
             {
                 // Created is false when another process already holds the name. A copy at a
                 // different path gets a different name and may run.

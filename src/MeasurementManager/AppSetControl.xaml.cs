@@ -26,8 +26,8 @@ namespace MeasurementManager
         bool LanguageChange;         // 言語設定変更
         bool CountChange;            // 係数回数設定変更
         bool OutChange;              // ファイル出力設定変更
-        bool TorquRange;             // トルク範囲設定変更
-        bool MeasurementMethod;      // 計測方法設定変更
+        bool TorquRangeChange;       // トルク範囲設定変更
+        bool MeasurementMethodChange; // 計測方法設定変更
 
         /// <summary>
         /// This holds the last accepted count text, used to put back invalid input in
@@ -48,8 +48,8 @@ namespace MeasurementManager
             LanguageChange = false;
             this.CountChange = false;
             this.OutChange = false;
-            this.TorquRange = false;
-            this.MeasurementMethod = false;
+            this.TorquRangeChange = false;
+            this.MeasurementMethodChange = false;
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace MeasurementManager
         {
             // Any unsaved section asks first. Cancel, which is also the default button, keeps the
             // user on this screen.
-            if (this.MeasureChange || this.LanguageChange || this.CountChange || this.OutChange || this.TorquRange || this.MeasurementMethod)
+            if (this.MeasureChange || this.LanguageChange || this.CountChange || this.OutChange || this.TorquRangeChange || this.MeasurementMethodChange)
             {
                 if (MessageBox.Show(this.LanData.GetMessageText("UPDATE_QUESTION", MessageBoxImage.Question),
                                     this.LanData.GetMessageCaption(MessageBoxImage.Question),
@@ -182,7 +182,7 @@ namespace MeasurementManager
             this.ParentWindow.MachineName.Content = this.MeasureSettingValue.Text;
 
             // 装置名称更新ボタンクリックログ
-            this.ParentWindow.CommandLogWrite(String.Format("装置名称更新ボタンクリック"), this.ParentWindow.SysFile.Equip_Name);
+            this.ParentWindow.CommandLogWrite("装置名称更新ボタンクリック", this.ParentWindow.SysFile.Equip_Name);
 
             // システムファイルのオーバーライト
             string strMessage;
@@ -193,12 +193,12 @@ namespace MeasurementManager
                                 MessageBoxButton.OK, MessageBoxImage.Error);
 
                 // 装置名称更新失敗エラーログ
-                this.ParentWindow.ErrorLogWrite(String.Format("装置名称更新失敗"), strMessage);
+                this.ParentWindow.ErrorLogWrite("装置名称更新失敗", strMessage);
 
                 return;
             }
             // 装置名称更新成功ログ
-            this.ParentWindow.SuccesLogWrite(String.Format("装置名称更新"), "成功");
+            this.ParentWindow.SuccesLogWrite("装置名称更新", "成功");
 
             // This is reached only after a successful write, so a failed save leaves the highlight
             // on.
@@ -240,7 +240,7 @@ namespace MeasurementManager
             ParentWindow.SysFile.Language = language;
 
             // 言語設定更新ボタンクリックログ
-            this.ParentWindow.CommandLogWrite(String.Format("言語設定更新ボタンクリック"), this.ParentWindow.SysFile.Language.ToString());
+            this.ParentWindow.CommandLogWrite("言語設定更新ボタンクリック", this.ParentWindow.SysFile.Language.ToString());
 
             // システムファイルのオーバーライト
             string strMessage;
@@ -251,12 +251,12 @@ namespace MeasurementManager
                                 MessageBoxButton.OK, MessageBoxImage.Error);
 
                 // 言語設定更新失敗エラーログ
-                this.ParentWindow.ErrorLogWrite(String.Format("言語設定更新失敗"), strMessage);
+                this.ParentWindow.ErrorLogWrite("言語設定更新失敗", strMessage);
 
                 return;
             }
             // 言語設定更新成功ログ
-            this.ParentWindow.SuccesLogWrite(String.Format("言語設定更新"), "成功");
+            this.ParentWindow.SuccesLogWrite("言語設定更新", "成功");
 
             MessageBox.Show(this.LanData.GetMessageText("LANGUAGE_UPDATE_INFO", MessageBoxImage.Information),
                             this.LanData.GetMessageCaption(MessageBoxImage.Information),
@@ -305,7 +305,7 @@ namespace MeasurementManager
             this.ParentWindow.SysFile.Measure_Count = iVal;
 
             // トルク換算係数測定時試行回数更新ボタンクリックログ
-            this.ParentWindow.CommandLogWrite(String.Format("トルク換算係数測定時試行回数更新ボタンクリック"), this.ParentWindow.SysFile.Measure_Count.ToString());
+            this.ParentWindow.CommandLogWrite("トルク換算係数測定時試行回数更新ボタンクリック", this.ParentWindow.SysFile.Measure_Count.ToString());
 
             // システムファイルのオーバーライト
             string strMessage;
@@ -316,12 +316,12 @@ namespace MeasurementManager
                                 MessageBoxButton.OK, MessageBoxImage.Error);
 
                 // トルク換算係数測定時試行回数更新失敗エラーログ
-                this.ParentWindow.ErrorLogWrite(String.Format("トルク換算係数測定時試行回数更新失敗"), strMessage);
+                this.ParentWindow.ErrorLogWrite("トルク換算係数測定時試行回数更新失敗", strMessage);
 
                 return;
             }
             // トルク換算係数測定時試行回数更新成功ログ
-            this.ParentWindow.SuccesLogWrite(String.Format("トルク換算係数測定時試行回数更新"), "成功");
+            this.ParentWindow.SuccesLogWrite("トルク換算係数測定時試行回数更新", "成功");
 
             // The flag is cleared only after the file was written.
             CountChange = false;
@@ -364,7 +364,7 @@ namespace MeasurementManager
 
             // 履歴ファイル(自動出力)設定更新ボタンクリックログ
             string log = string.Format("自動出力：{0} 出力位置：{1}", this.ParentWindow.SysFile.History_Output, this.ParentWindow.SysFile.History_Output_Path);
-            this.ParentWindow.CommandLogWrite(String.Format("履歴ファイル(自動出力)設定更新ボタンクリック"), log);
+            this.ParentWindow.CommandLogWrite("履歴ファイル(自動出力)設定更新ボタンクリック", log);
 
             // システムファイルのオーバーライト
             string strMessage;
@@ -375,13 +375,12 @@ namespace MeasurementManager
                                 MessageBoxButton.OK, MessageBoxImage.Error);
 
                 // 履歴ファイル(自動出力)設定更失敗エラーログ
-                this.ParentWindow.ErrorLogWrite(String.Format("履歴ファイル(自動出力)設定更新失敗"), strMessage);
+                this.ParentWindow.ErrorLogWrite("履歴ファイル(自動出力)設定更新失敗", strMessage);
 
                 return;
             }
             // 履歴ファイル(自動出力)設定更新成功ログ
-            log = string.Format("自動出力：{0} 出力位置：{1}", this.ParentWindow.SysFile.History_Output, this.ParentWindow.SysFile.History_Output_Path);
-            this.ParentWindow.SuccesLogWrite(String.Format("履歴ファイル(自動出力)設定更新"), "成功");
+            this.ParentWindow.SuccesLogWrite("履歴ファイル(自動出力)設定更新", "成功");
 
             // The flag is cleared only after a successful write.
             OutChange = false;
@@ -456,7 +455,7 @@ namespace MeasurementManager
             }
 
             // トルクチェッカ更新ボタンクリックログ
-            this.ParentWindow.CommandLogWrite(String.Format("トルクチェッカ設定更新ボタンクリック"), string.Format("単位：{0} 下限値：{1} 上限値：{2}", (Global.TORQU_UNIT)this.TorquUnitSettingValue.SelectedIndex, lowerVal, upperVal));
+            this.ParentWindow.CommandLogWrite("トルクチェッカ設定更新ボタンクリック", string.Format("単位：{0} 下限値：{1} 上限値：{2}", (Global.TORQU_UNIT)this.TorquUnitSettingValue.SelectedIndex, lowerVal, upperVal));
 
             // 単位を変更時の処理
             if (this.ParentWindow.SysFile.TorquUnit != (Global.TORQU_UNIT)this.TorquUnitSettingValue.SelectedIndex)
@@ -480,19 +479,19 @@ namespace MeasurementManager
                                 MessageBoxButton.OK, MessageBoxImage.Error);
 
                 // トルクチェッカ設定更新失敗エラーログ
-                this.ParentWindow.ErrorLogWrite(String.Format("トルクチェッカ設定更新失敗"), strMessage);
+                this.ParentWindow.ErrorLogWrite("トルクチェッカ設定更新失敗", strMessage);
                 return;
             }
 
             // トルクチェッカ設定更新成功ログ
-            this.ParentWindow.SuccesLogWrite(String.Format("トルクチェッカ設定更新完了"), "成功");
+            this.ParentWindow.SuccesLogWrite("トルクチェッカ設定更新完了", "成功");
 
             // GUI上の下限値と上限値を最新の値に更新
             TorquRangeLowerSettingValue.Text = this.ParentWindow.SysFile.TorquRangeLower.ToString();
             TorquRangeUpperSettingValue.Text = this.ParentWindow.SysFile.TorquRangeUpper.ToString();
 
             // フラグの切換とイメージボタンを変更
-            TorquRange = false;
+            TorquRangeChange = false;
             ButtonImageSet();
         }
 
@@ -524,7 +523,7 @@ namespace MeasurementManager
             }
 
             // 計測方法設定更新ボタンクリックログ
-            this.ParentWindow.CommandLogWrite(String.Format("計測方法設定更新ボタンクリック"), ((Global.MEASUREMENT_METHOD)this.MeasurementMethodCombo.SelectedIndex).ToString());
+            this.ParentWindow.CommandLogWrite("計測方法設定更新ボタンクリック", ((Global.MEASUREMENT_METHOD)this.MeasurementMethodCombo.SelectedIndex).ToString());
 
             //計測方法を変更時のみ既存情報をクリア
             if (this.ParentWindow.SysFile.MesurementMethod != (Global.MEASUREMENT_METHOD)this.MeasurementMethodCombo.SelectedIndex)
@@ -544,15 +543,15 @@ namespace MeasurementManager
                                 MessageBoxButton.OK, MessageBoxImage.Error);
 
                 // 計測方法設定更新失敗エラーログ
-                this.ParentWindow.ErrorLogWrite(String.Format("計測方法設定更新失敗"), strMessage);
+                this.ParentWindow.ErrorLogWrite("計測方法設定更新失敗", strMessage);
                 return;
             }
 
             // 計測方法設定更新成功ログ
-            this.ParentWindow.SuccesLogWrite(String.Format("計測方法設定更新"), "成功");
+            this.ParentWindow.SuccesLogWrite("計測方法設定更新", "成功");
 
             // フラグの切換とイメージボタンを変更
-            MeasurementMethod = false;
+            MeasurementMethodChange = false;
             ButtonImageSet();
         }
 
@@ -626,7 +625,7 @@ namespace MeasurementManager
         {
             // Changing the unit also counts as a range change, because the range boxes are reset
             // below.
-            TorquRange = true;
+            TorquRangeChange = true;
             switch (TorquUnitSettingValue.SelectedIndex)
             {
                 // Each known unit resets the range to 0 up to that unit's maximum from the limit
@@ -673,7 +672,7 @@ namespace MeasurementManager
         /// </remarks>
         private void TorquRangeValue_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TorquRange = true;
+            TorquRangeChange = true;
             ButtonImageSet();
         }
 
@@ -687,7 +686,7 @@ namespace MeasurementManager
         /// </remarks>
         private void MeasurementMethodCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            MeasurementMethod = true;
+            MeasurementMethodChange = true;
             ButtonImageSet();
         }
 
@@ -832,8 +831,8 @@ namespace MeasurementManager
             LanguageChange = false;
             CountChange = false;
             OutChange = false;
-            TorquRange = false;
-            MeasurementMethod = false;
+            TorquRangeChange = false;
+            MeasurementMethodChange = false;
             ButtonImageSet();
         }
 
@@ -854,8 +853,8 @@ namespace MeasurementManager
                 LanguageChange = false;
                 CountChange = false;
                 OutChange = false;
-                TorquRange = false;
-                MeasurementMethod = false;
+                TorquRangeChange = false;
+                MeasurementMethodChange = false;
             }
 
             // This becomes true if any section has unsaved input, and then the back button is
@@ -897,7 +896,7 @@ namespace MeasurementManager
             {
                 this.HistoryRegistImage.Source = Global.GetImage(@"../Resources/comp_mini.png");
             }
-            if (TorquRange == true)
+            if (TorquRangeChange == true)
             {
                 changeCheck = true;
                 this.TorquRangeSettingImage.Source = Global.GetImage(@"../Resources/comp_mini_change.png");
@@ -906,7 +905,7 @@ namespace MeasurementManager
             {
                 this.TorquRangeSettingImage.Source = Global.GetImage(@"../Resources/comp_mini.png");
             }
-            if (MeasurementMethod == true)
+            if (MeasurementMethodChange == true)
             {
                 changeCheck = true;
                 this.MeasurementMethodRegistImage.Source = Global.GetImage(@"../Resources/comp_mini_change.png");

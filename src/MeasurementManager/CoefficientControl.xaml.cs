@@ -94,8 +94,7 @@ namespace MeasurementManager
                TorqueCoefficientText.Content = LanData.GetWindowText("TORQUE_COEFFICIENT");
 
                // チップヘルプ
-               string tmp = "MODE_0";  // 固定　
-               BackButton.ToolTip = LanData.GetTooltipText("BACK_BUTTON", tmp);
+               BackButton.ToolTip = LanData.GetTooltipText("BACK_BUTTON", "MODE_0");  // 固定
                CheckButton.ToolTip = LanData.GetTooltipText("REGISTER_BUTTON", "");     // 検出追加
                CoefficientRegistButton.ToolTip = LanData.GetTooltipText("UPDATE_BUTTON", ""); // 管理処理
                DeleteButton.ToolTip = LanData.GetTooltipText("DELETE_BUTTON", "");      // 削除
@@ -263,10 +262,8 @@ namespace MeasurementManager
       /// <summary>測定データ取り込みボタン押下時のイベント処理</summary>
       private void SaveButton_Click(object sender, RoutedEventArgs e)
       {
-         List<MeasureData> Datalist = new List<MeasureData>();
-
          // 全データの取得
-         Datalist = (List<MeasureData>)MeasureDataGrid.ItemsSource;
+         List<MeasureData> Datalist = (List<MeasureData>)MeasureDataGrid.ItemsSource;
 
          // まだ、一つも登録されていない
          if (Datalist.Count <= 0 || Datalist[0].CurrentValue == "" || Datalist[0].TorqueValue == "")
@@ -418,7 +415,7 @@ namespace MeasurementManager
          ParentWindow.SuccesLogWrite("トルク換算係数更新", "成功");
          // Clearing UploadChange after a successful save lets the back button leave without
          // asking.
-         ResistButtonImageSet(false);
+         RegistButtonImageSet(false);
       }
 
       /// <summary>電流測定値変更時のイベント処理</summary>
@@ -823,7 +820,7 @@ namespace MeasurementManager
             ButtonImageSet();
 
             // トルク換算係数登録ボタンの画像変更
-            ResistButtonImageSet(false);
+            RegistButtonImageSet(false);
             return;
          }
 
@@ -831,7 +828,7 @@ namespace MeasurementManager
          ButtonImageSet();
 
          // トルク換算係数登録ボタンの画像変更
-         ResistButtonImageSet(true);
+         RegistButtonImageSet(true);
       }
 
       /// <summary>判定ボタンの画像変更</summary>
@@ -864,7 +861,7 @@ namespace MeasurementManager
 
       /// <summary>トルク換算係数登録ボタンの画像設定</summary>
       /// <param name="mode">true:変化あり　false:変化なし</param>
-      private void ResistButtonImageSet(bool mode)
+      private void RegistButtonImageSet(bool mode)
       {
          if (mode)
          {
@@ -914,7 +911,7 @@ namespace MeasurementManager
          UploadChange = false;
          UploadNoWarning = false;
          ButtonImageSet();
-         ResistButtonImageSet(false);
+         RegistButtonImageSet(false);
          // The unit label is refreshed on every init because the configured unit may have changed.
          TorqueUnitText.Content = Global.TORQU_UNIT_STR[(int)ParentWindow.SysFile.TorquUnit];
       }

@@ -153,10 +153,9 @@ namespace MeasurementManager
                 return;
             }
 
-            List<HistoryData> list = new List<HistoryData>();
             // The cast holds because DataSet always assigns a List<HistoryData> as ItemsSource;
             // the list is already filtered and newest first, so the export follows the screen.
-            list = (List<HistoryData>)HistoryDataGrid.ItemsSource;
+            List<HistoryData> list = (List<HistoryData>)HistoryDataGrid.ItemsSource;
             Forms.SaveFileDialog sfd = new Forms.SaveFileDialog();
             sfd.FileName = string.Format("{0}.csv", DateTime.Now.ToString("yyyyMMddHHmmss"));
             // The default folder is relative to the current working directory, the same base
@@ -180,8 +179,7 @@ namespace MeasurementManager
         private void DataSet()
         {
             // 履歴ファイルを読み込んでデータセットに渡す
-            List<string[]> InData = new List<string[]>();
-            InData = FileLoad();
+            List<string[]> InData = FileLoad();
 
             List<HistoryData> ReturnData = new List<HistoryData>();
 

@@ -706,7 +706,7 @@ namespace MeasurementManager
 
             if(MessageBox.ContainsKey(TmpKey))
             {
-                Result = MessageBox.ContainsKey(TmpKey) ? MessageBox[TmpKey] : "テキスト未設定";
+                Result = MessageBox[TmpKey];
             }
 
             return Result;
@@ -730,7 +730,7 @@ namespace MeasurementManager
 
             if (MessageBox.ContainsKey(TmpKey))
             {
-                Result = MessageBox.ContainsKey(TmpKey) ? MessageBox[TmpKey] : "テキスト未設定";
+                Result = MessageBox[TmpKey];
             }
 
             return Result;

@@ -19,7 +19,7 @@ namespace MeasurementManager
     public partial class MainWindow : Window, IAddEvent
     {
         private System.Windows.Forms.Timer timerEvent = new System.Windows.Forms.Timer();
-        public ControlThread CtrTread;
+        public ControlThread CtrlThread;
         public AppSetting SysFile;
         public LanguageSetting Lanfile;
         public Global.MODE Mode;
@@ -80,8 +80,7 @@ namespace MeasurementManager
                 return;
             }
 
-            Global.LANGUAGE Lang = SysFile.Language;
-            switch (Lang)
+            switch (SysFile.Language)
             {
                 case LANGUAGE.JAPANESE:
                     Thread.CurrentThread.CurrentCulture = new CultureInfo("ja-JP");
@@ -95,12 +94,12 @@ namespace MeasurementManager
             
 
             //制御スレッド始動
-            CtrTread = new ControlThread(this, Define.TIME_SPAN, SysFile);
-            if (CtrTread.Init()==false)
+            CtrlThread = new ControlThread(this, Define.TIME_SPAN, SysFile);
+            if (CtrlThread.Init()==false)
             {
                 // Term is called even though Init failed, to stop anything Init had already
                 // started.
-                CtrTread.Term();
+                CtrlThread.Term();
                 MessageBox.Show(Lanfile.GetMessageText("THRED_START_FAILED", MessageBoxImage.Stop), Lanfile.GetMessageCaption(MessageBoxImage.Stop), MessageBoxButton.OK, MessageBoxImage.Stop);
                 ErrorLogWrite("起動失敗", "スレッド起動失敗(※対象スレッドは「ControlThred_Log」を参照してください。)");
                 this.Close();
@@ -130,7 +129,7 @@ namespace MeasurementManager
                 Lanfile.Target = Global.MODE.MAIN;
                 if (MessageBox.Show(Lanfile.GetMessageText("APP_FIN_QUESTION", MessageBoxImage.Question), Lanfile.GetMessageCaption(MessageBoxImage.Question), MessageBoxButton.OKCancel, MessageBoxImage.Question, MessageBoxResult.Cancel) == MessageBoxResult.OK)
                 {
-                    CtrTread.Term();
+                    CtrlThread.Term();
                 }
                 else
                 {
@@ -326,18 +325,18 @@ namespace MeasurementManager
         /// <summary>
         /// キューから取り出されたイベントを処理
         /// </summary>
-        /// <param name="p"></param>
-        protected virtual void QueueEvent(object p)
+        /// <param name="obj"></param>
+        protected virtual void QueueEvent(object obj)
         {
             // Events are handled only on the monitor and coefficient pages. In any other mode they
             // are still dequeued and then discarded.
             if (this.Mode == Global.MODE.MONITOR)
             {
-                TypeMonitor.ValueSet(p);
+                TypeMonitor.ValueSet(obj);
             }
             else if (this.Mode == Global.MODE.COEFFICIENT)
             {
-                TypeCoefficient.ValueSet(p);
+                TypeCoefficient.ValueSet(obj);
             }
         }
         //キューにイベントを追加する

@@ -104,8 +104,7 @@ namespace MeasurementManager
             CurrentModuleData data = (CurrentModuleData)(((CurrentModuleData)obj).Clone());
 
 			// Analyzerの返答データのチェック
-			double AdDecimal = double.Parse(data.AD.ToString()); //AD値
-			int Ch = int.Parse(data.CH.ToString()); //CH値
+			int Ch = data.CH; //CH値
 
             // チャンネル未設定の場合はメッセージを表示して抜ける
             if (this.ParentWindow.SysFile.Channel[Ch - 1].Update_Time == "")
@@ -329,8 +328,7 @@ namespace MeasurementManager
 				return;
 			}
 
-			bool directory_check = Directory.Exists(path);
-			if (!directory_check)
+			if (!Directory.Exists(path))
 			{
 				// 失敗ログ出力
 				ParentWindow.ErrorLogWrite("履歴ファイル(自動出力)作成失敗", "指定パスディレクトリ無し");
@@ -466,20 +464,20 @@ namespace MeasurementManager
             string tmp_tjudge = this.LanData.GetWindowText("TORQUE_RESULT");
 
             // 締付け時間/回転信号
-            string tmp_monitor = this.LanData.GetWindowText("TIME");
+            string tmp_time = this.LanData.GetWindowText("TIME");
 
             // 測定方式
             string tmp_measure = this.LanData.GetWindowText("MEASUREMENT_METHOD");
 
             // 時間／回転信号判定
-            string tmp_toritm = this.LanData.GetWindowText("TIME_RESULT");
+            string tmp_timejudge = this.LanData.GetWindowText("TIME_RESULT");
 
             // 合格判定結果
             string tmp_judge = this.LanData.GetWindowText("TOTAL_RESULT");
 
             // Order must match the nine values written per row in both output files; adding a
             // column means changing all three arrays together.
-            string[] header = { tmp_savedate, tmp_ch, tmp_tcoefficient, tmp_tunit, tmp_tjudge, tmp_monitor, tmp_measure, tmp_toritm, tmp_judge };
+            string[] header = { tmp_savedate, tmp_ch, tmp_tcoefficient, tmp_tunit, tmp_tjudge, tmp_time, tmp_measure, tmp_timejudge, tmp_judge };
 
             // Collapses any run of whitespace, including tabs and newlines left after the CRLF
             // removal, into a single space so a header cell never spans lines.

@@ -226,44 +226,44 @@ namespace MeasurementManager
         private void SetCombo()
         {
             // from 時
-            int onlinefrom_hour = m_FromDay.Hour;
+            int from_hour = m_FromDay.Hour;
             // Items holds boxed ints, so IndexOf matches by int value. A value that is not found
             // gives -1 and falls back to the first item.
-            int onlinefrom_hour_index = this.FromHours.Items.IndexOf(onlinefrom_hour);
-            if (onlinefrom_hour_index == -1)
+            int from_hour_index = this.FromHours.Items.IndexOf(from_hour);
+            if (from_hour_index == -1)
             {
-                onlinefrom_hour_index = 0;
+                from_hour_index = 0;
             }
 
             // from 分
-            int onlinefrom_min = m_FromDay.Minute;
-            int onlinefrom_min_index = this.FromMin.Items.IndexOf(onlinefrom_min);
-            if (onlinefrom_min_index == -1)
+            int from_min = m_FromDay.Minute;
+            int from_min_index = this.FromMin.Items.IndexOf(from_min);
+            if (from_min_index == -1)
             {
-                onlinefrom_min_index = 0;
+                from_min_index = 0;
             }
 
             // to 時
-            int onlineto_hour = m_ToDay.Hour;
-            int onlineto_hour_index = this.ToHours.Items.IndexOf(onlineto_hour);
-            if (onlineto_hour_index == -1)
+            int to_hour = m_ToDay.Hour;
+            int to_hour_index = this.ToHours.Items.IndexOf(to_hour);
+            if (to_hour_index == -1)
             {
-                onlineto_hour_index = 0;
+                to_hour_index = 0;
             }
 
             // to 分
-            int onlineto_min = m_ToDay.Minute;
-            int onlineto_min_index = this.ToMin.Items.IndexOf(onlineto_min);
-            if (onlineto_min_index == -1)
+            int to_min = m_ToDay.Minute;
+            int to_min_index = this.ToMin.Items.IndexOf(to_min);
+            if (to_min_index == -1)
             {
-                onlineto_min_index = 0;
+                to_min_index = 0;
             }
 
             // アイテム未選択設定
-            this.FromHours.SelectedIndex = onlinefrom_hour_index;
-            this.FromMin.SelectedIndex = onlinefrom_min_index;
-            this.ToHours.SelectedIndex = onlineto_hour_index;
-            this.ToMin.SelectedIndex = onlineto_min_index;
+            this.FromHours.SelectedIndex = from_hour_index;
+            this.FromMin.SelectedIndex = from_min_index;
+            this.ToHours.SelectedIndex = to_hour_index;
+            this.ToMin.SelectedIndex = to_min_index;
         }
 
         #endregion Combo初期設定

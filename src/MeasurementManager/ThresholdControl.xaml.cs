@@ -167,7 +167,7 @@ namespace MeasurementManager
             // Strips leading 'C' and 'H' characters from the "CH{n}" label built by GridData, so
             // "CH12" parses as 12. If parsing fails, nothing is saved and the change flag is still
             // cleared below.
-            if ( int.TryParse( WorkChannelValue.Text.ToString().TrimStart( new char[] { 'C', 'H' } ), out CHNO ) )
+            if ( int.TryParse( WorkChannelValue.Text.TrimStart( new char[] { 'C', 'H' } ), out CHNO ) )
             {
                 // Validation writes into the channel object directly, and only when every check
                 // passes. On failure the warning has already been shown and the change flag stays
@@ -414,7 +414,7 @@ namespace MeasurementManager
             if ( !TextSetCheck() )
             {
                 // Same baseline, rollback and compare rules as the coefficient handler.
-                LastScrrwLower = ScrewLowerValue.Text;
+                LastScrewLower = ScrewLowerValue.Text;
                 ThresChange = false;
                 ButtonImageSet();
                 return;
@@ -425,17 +425,17 @@ namespace MeasurementManager
             if ( ScrewLowerValue.Text != "" && !double.TryParse( ScrewLowerValue.Text, out now ) )
             {
                 // doubleじゃない場合は値を戻して終了する
-                ScrewLowerValue.Text = LastScrrwLower;
+                ScrewLowerValue.Text = LastScrewLower;
                 ButtonImageSet();
                 return;
             }
 
             // 記憶していた値がdoubleか調べる
             double last = 0;
-            if ( LastScrrwLower != "" && !double.TryParse( LastScrrwLower, out last ) )
+            if ( LastScrewLower != "" && !double.TryParse( LastScrewLower, out last ) )
             {
                 // doubleじゃない場合は記憶して終了する
-                LastScrrwLower = ScrewLowerValue.Text;
+                LastScrewLower = ScrewLowerValue.Text;
                 ButtonImageSet();
                 return;
             }
@@ -444,7 +444,7 @@ namespace MeasurementManager
             if ( now != last )
             {
                 // 値を記憶して変更判定をONにする
-                LastScrrwLower = ScrewLowerValue.Text;
+                LastScrewLower = ScrewLowerValue.Text;
                 ThresChange = true;
             }
 
@@ -584,10 +584,10 @@ namespace MeasurementManager
             string ErrMes = "";
 
             // トルク換算係数チェック
-            double coefficien = 0;
+            double coefficient = 0;
             // Checks run in order and stop at the first failure. Only one warning is shown, for
             // the earliest invalid field.
-            if ( !CheckThreshold( TorqueCoefficientValue.Text, Define.COEFFICIENT_LOWER_VALUE, Define.COEFFICIENT_UPPER_VALUE, out coefficien ) )
+            if ( !CheckThreshold( TorqueCoefficientValue.Text, Define.COEFFICIENT_LOWER_VALUE, Define.COEFFICIENT_UPPER_VALUE, out coefficient ) )
             {
                 // F10 shows the lower bound as 0.0000000001 instead of 1E-10.
                 ErrMes = LanData.GetMessageText( "SET_COEFFICIENT_WARNING", MessageBoxImage.Warning ) + String.Format( "\n[{0:F10}～{1}]", Define.COEFFICIENT_LOWER_VALUE, Define.COEFFICIENT_UPPER_VALUE );
@@ -663,7 +663,7 @@ namespace MeasurementManager
             {
                 // The channel is changed only after every check has passed, so a rejected entry
                 // leaves it untouched.
-                CH.coefficient = coefficien;
+                CH.coefficient = coefficient;
                 // The timestamp uses the current culture's default format, and the table shows the
                 // same string.
                 CH.Update_Time = DateTime.Now.ToString();
@@ -671,7 +671,7 @@ namespace MeasurementManager
                 CH.torque_lower = torqu_lower;
                 CH.time_upper = fastenlamp_upper;
                 CH.time_lower = fastenlamp_lower;
-                FigureTime.Content = CH.Update_Time.ToString();
+                FigureTime.Content = CH.Update_Time;
             }
             else
             {
@@ -723,7 +723,7 @@ namespace MeasurementManager
         private string LastTorqueUpper = "";
         private string LastTorqueLower = "";
         private string LastScrewUpper = "";
-        private string LastScrrwLower = "";
+        private string LastScrewLower = "";
     }
 
     /// <summary>
@@ -745,7 +745,7 @@ namespace MeasurementManager
             // These formats decide what the edit boxes show when a row is picked. For example, the
             // coefficient 0.5 appears as "0.5000000000".
             TorqueConv = CH.coefficient.ToString( "F10" );
-            TorqueDate = CH.Update_Time.ToString();
+            TorqueDate = CH.Update_Time;
             TorqueUpper = CH.torque_upper.ToString( "F3" );
             TorqueLower = CH.torque_lower.ToString( "F3" );
             if ( measurement == Global.MEASUREMENT_METHOD.SIGNAL )

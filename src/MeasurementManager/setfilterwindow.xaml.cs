@@ -91,11 +91,11 @@ namespace MeasurementManager
 				// with no selection. GetCombo would then fail on a null SelectedValue.
 				this.SetChannel.SelectedIndex = this.SetChannel.Items.IndexOf(targetch);
 			}
-			string torquestr = this.RestoStr(this.TorqueResult);
+			string torquestr = this.ResultToStr(this.TorqueResult);
 			this.SetTorqueResult.SelectedIndex = this.SetTorqueResult.Items.IndexOf(torquestr);
-			string timestr = this.RestoStr(this.TimeResult);
+			string timestr = this.ResultToStr(this.TimeResult);
 			this.SetTimeResult.SelectedIndex = this.SetTimeResult.Items.IndexOf(timestr);
-			string totalstr = this.RestoStr(this.TotalResult);
+			string totalstr = this.ResultToStr(this.TotalResult);
 			this.SetResult.SelectedIndex = this.SetResult.Items.IndexOf(totalstr);
 		}
 
@@ -125,24 +125,24 @@ namespace MeasurementManager
 			// Enum.Parse takes the text of the item, so "OK" and "NG" must match RESULT member
 			// names exactly. The localized "none" text is first swapped for "NONE" so it parses
 			// too.
-			this.TorqueResult = (Enum.Parse(typeof(RESULT), torquestr) as RESULT?).Value;
+			this.TorqueResult = (RESULT)Enum.Parse(typeof(RESULT), torquestr);
 
 			string timestr = this.SetTimeResult.SelectedValue.ToString();
 			if (timestr == str)
 			{
 				timestr = "NONE";
 			}
-			this.TimeResult = (Enum.Parse(typeof(RESULT), timestr) as RESULT?).Value;
+			this.TimeResult = (RESULT)Enum.Parse(typeof(RESULT), timestr);
 
 			string totalstr = this.SetResult.SelectedValue.ToString();
 			if (totalstr == str)
 			{
 				totalstr = "NONE";
 			}
-			this.TotalResult = (Enum.Parse(typeof(RESULT), totalstr) as RESULT?).Value;
+			this.TotalResult = (RESULT)Enum.Parse(typeof(RESULT), totalstr);
 		}
 
-		private string RestoStr(RESULT comboselect)
+		private string ResultToStr(RESULT comboselect)
 		{
 			string str = this.LanData.GetWindowText("NONE");
 			string result = "";
