@@ -291,13 +291,13 @@ namespace FennoTec
             // Any other level leaves no item checked.
             switch (Log.logLevel)
             {
-                case 2:     // エラー
+                case (int)Log.EM_LOGLEVEL.ERROR:     // エラー
                     this.toolStripMenuItemLogLvErr.Checked = true;
                     break;
-                case 1:     // トレース
+                case (int)Log.EM_LOGLEVEL.TRACE:     // トレース
                     this.toolStripMenuItemLogLvTrace.Checked = true;
                     break;
-                case 0:     // デバッグ
+                case (int)Log.EM_LOGLEVEL.DEBUG:     // デバッグ
                     this.toolStripMenuItemLogLvDebug.Checked = true;
                     break;
             }
@@ -335,15 +335,15 @@ namespace FennoTec
             switch (((ToolStripMenuItem)sender).Name)
             {
                 case "toolStripMenuItemLogLvErr":
-                    Log.logLevel = 2;
+                    Log.logLevel = (int)Log.EM_LOGLEVEL.ERROR;
                     this.toolStripMenuItemLogLvErr.Checked = true;
                     break;
                 case "toolStripMenuItemLogLvTrace":
-                    Log.logLevel = 1;
+                    Log.logLevel = (int)Log.EM_LOGLEVEL.TRACE;
                     this.toolStripMenuItemLogLvTrace.Checked = true;
                     break;
                 case "toolStripMenuItemLogLvDebug":
-                    Log.logLevel = 0;
+                    Log.logLevel = (int)Log.EM_LOGLEVEL.DEBUG;
                     this.toolStripMenuItemLogLvDebug.Checked = true;
                     break;
             }
@@ -390,13 +390,13 @@ namespace FennoTec
         /// <summary>
         /// イベントログキュー保存
         /// </summary>
-        /// <param name="p">保存データ</param>
-        protected virtual void QueueEvent(object p)
+        /// <param name="obj">保存データ</param>
+        protected virtual void QueueEvent(object obj)
         {
-            if((p as SysCommon.EventData) != null)
+            if(obj is SysCommon.EventData)
             {
                 // Newest goes at index 0. Past 100 entries the oldest, at the end, is dropped.
-                EventLogHistory.Insert(0, new EventDataLog((SysCommon.EventData)p));
+                EventLogHistory.Insert(0, new EventDataLog((SysCommon.EventData)obj));
                 if (EventLogHistory.Count > 100)
                 {
                     EventLogHistory.RemoveAt(EventLogHistory.Count - 1);

@@ -408,7 +408,7 @@ namespace FennoTec
             // example, length 20 with 12 queued returns 12 bytes. The peek buffer caps any read at
             // 4096 bytes.
             int peek = 0;
-            int delimiterPos = 0;
+            int retry = 0;
             byte[] buf = new byte[4096];
 
             // Empty rather than null, so a failure before the read leaves a zero-length array.
@@ -417,7 +417,7 @@ namespace FennoTec
             {
                 // 受信データが来る保障はないので
                 // 10回くらいごまかす
-                for (delimiterPos = 0; delimiterPos < 10; ++delimiterPos)
+                for (retry = 0; retry < 10; ++retry)
                 {
                     // データが取得できるまで Peekでゴマかす
                     peek = soc.Receive(buf, SocketFlags.Peek);

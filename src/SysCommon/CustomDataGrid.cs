@@ -54,7 +54,7 @@ namespace SysCommon
         {
             get
             {
-                return DataSource.Columns as DataColumnCollection;
+                return DataSource.Columns;
             }
         }
 

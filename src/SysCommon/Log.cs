@@ -92,12 +92,12 @@ namespace SysCommon
         /// <summary>
         /// スタックトレースの改行コード
         /// </summary>
-        private const string STACK_STR1 = "\r\n";
+        private const string STACK_NEWLINE_STR = "\r\n";
 
         /// <summary>
         /// 除外するスタックトレースの行
         /// </summary>
-        private const string STACK_STR2 = "System.Environment";
+        private const string STACK_SKIP_STR = "System.Environment";
         /// <summary>
         /// Stack lines containing these fragments belong to the logger itself and are skipped when
         /// the caller is looked for.
@@ -397,10 +397,10 @@ namespace SysCommon
             var stackTrace = System.Environment.StackTrace;
 
             //改行コードで分割
-            var strArry = stackTrace.Split(new string[] { STACK_STR1 }, StringSplitOptions.None);
+            var strArry = stackTrace.Split(new string[] { STACK_NEWLINE_STR }, StringSplitOptions.None);
 
             //関連するメソッドの場合は除外
-            string[] delStr = { STACK_STR2, LOG_CLASS, LOG_SETTING };
+            string[] delStr = { STACK_SKIP_STR, LOG_CLASS, LOG_SETTING };
             for (int i = 0; i < strArry.Length; i++)
             {
                 bool lineDel = false;
@@ -506,7 +506,7 @@ namespace SysCommon
             }
             else
             {
-                strFile = appName + "_" + threadName + ".tsv"; ;
+                strFile = appName + "_" + threadName + ".tsv";
             }
 
 
