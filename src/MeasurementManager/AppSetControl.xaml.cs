@@ -467,8 +467,8 @@ namespace MeasurementManager
             }
 
             // 入力値を切捨てガード(小数点な第3位以下を切捨て)に変更したためCalcの再設定
-            this.ParentWindow.SysFile.TorquRangeLower = Math.Truncate(Math.Round(lowerVal * Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit], 6)) / Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit];
-            this.ParentWindow.SysFile.TorquRangeUpper = Math.Truncate(Math.Round(upperVal * Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit], 6)) / Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit];
+            this.ParentWindow.SysFile.TorquRangeLower = Global.TruncateTorque(lowerVal, this.ParentWindow.SysFile.TorquUnit);
+            this.ParentWindow.SysFile.TorquRangeUpper = Global.TruncateTorque(upperVal, this.ParentWindow.SysFile.TorquUnit);
 
             // システムファイルのオーバーライト
             string strMessage;

@@ -763,7 +763,7 @@ namespace MeasurementManager
             CurrentAverage.Content = currentAve.ToString();
 
             // トルク
-            torqueAve = Math.Truncate(Math.Round(torqueSum / count * Define.TORQUE_LOWER_CALC[(int)ParentWindow.SysFile.TorquUnit], 6)) / Define.TORQUE_LOWER_CALC[(int)ParentWindow.SysFile.TorquUnit]; // 単位の桁数で切り捨て
+            torqueAve = Global.TruncateTorque(torqueSum / count, ParentWindow.SysFile.TorquUnit); // 単位の桁数で切り捨て
             TorqueAverage.Content = torqueAve.ToString("F3");
 
             // 換算係数ゲイン

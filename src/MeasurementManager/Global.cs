@@ -129,6 +129,15 @@ namespace MeasurementManager
     /// </summary>
     public static string[] TORQU_UNIT_COMM
         = { "N*m",     "cN*m",  "lbf*in",  "kgf*cm"};
+
+    /// <summary>
+    /// 単位の桁数で切り捨て。6桁で丸めてから切り捨てるので、1.005 * 1000 = 1004.999… のような
+    /// 浮動小数の誤差で最下位の桁を落とさない
+    /// </summary>
+    public static double TruncateTorque(double value, TORQU_UNIT unit)
+    {
+      return Math.Truncate(Math.Round(value * Define.TORQUE_LOWER_CALC[(int)unit], 6)) / Define.TORQUE_LOWER_CALC[(int)unit];
+    }
     #endregion
 
     #region 判定方法

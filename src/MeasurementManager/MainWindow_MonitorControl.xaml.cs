@@ -119,9 +119,8 @@ namespace MeasurementManager
             }
 
             // 換算値トルク値を取得
-            double torque_value = Math.Truncate(Math.Round(data.GetTorque(this.ParentWindow.SysFile.Channel[Ch - 1].coefficient) *
-                                                Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit], 6))
-                                                / Define.TORQUE_LOWER_CALC[(int)this.ParentWindow.SysFile.TorquUnit];
+            double torque_value = Global.TruncateTorque(data.GetTorque(this.ParentWindow.SysFile.Channel[Ch - 1].coefficient),
+                                                        this.ParentWindow.SysFile.TorquUnit);
 
             // 変換後時間値取得(回転信号はそのままの数値)
             double time_value = data.GetConvertedTime();
